@@ -14,3 +14,5 @@ csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\CALTE
 csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\GatewayAgent", "DisplayName", "CALTETIX ICT Device Visualize Service Agent"); Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\GatewayAgent", "DisplayVersion", "1.0.0");'
 # The report-setting and GatewayAgent-setting WMI providers, as the product's installer registers them.
 for p in ReportSetting GWA; do (cd "$TalbezoDir/bin" && mono /usr/lib/mono/4.5/installutil.exe TALBEZO.AS.Provider.$p.dll >/dev/null); done
+# The SMBIOS driver's installer puts esmsswmi.dll in the System folder (on Mono: %TalbezoDir%\bin).
+ln -sf libesmsswmi.so "$TalbezoDir/bin/esmsswmi.dll"

@@ -24,6 +24,7 @@ namespace TALBEZO.AS.Common.TalbezoUtil
             string path = string.Empty;
             // System32 is read on both branches but only used when bSysWow64 is false.
             string system32 = Environment.GetFolderPath(Environment.SpecialFolder.System);
+            if (system32.Length == 0) system32 = Environment.ExpandEnvironmentVariables(@"%TalbezoDir%\bin");
             if (bSysWow64)
             {
                 // SystemX86 resolves to SysWOW64 on a 64-bit OS and to System32 on a 32-bit OS.
