@@ -15,6 +15,10 @@ namespace TALBEZO.AS.Provider.WS {
         public static readonly int DEFAULT_LOG_LEVEL = 3;
         public static readonly uint DEFAULT_LOG_SIZE = 512000;
         public static readonly int DEFAULT_GENERATION = 2;
+        public const uint LEVEL_Error = 1;
+        public const uint LEVEL_Warning = 2;
+        public const uint LEVEL_Normal = 4;
+        public const uint LEVEL_Development = 5;
         private static string filePath;
         private static uint logSize;
         private static int logLevel;

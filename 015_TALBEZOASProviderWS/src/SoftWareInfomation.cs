@@ -23,6 +23,17 @@ namespace TALBEZO.AS.Provider.WS {
         }
 
         /// <summary>
+        /// Log levels, the same as TALBEZO_SensorConfig.LogLevel
+        /// </summary>
+        public enum LogLevel : uint {
+            ERROR = 1,
+            WARN = 2,
+            INFO = 3,
+            DEBUG = 4,
+            TRACE = 5
+        }
+
+        /// <summary>
         /// Software Version
         /// </summary>
         public readonly static string VERSION = GetVersionInfo();

@@ -156,6 +156,10 @@ namespace TALBEZO.AS.Provider.WS
             /// </summary>
             PECI,
             /// <summary>
+            /// System temperature (the non PECI sensor)
+            /// </summary>
+            SYSTEM = NonPECI,
+            /// <summary>
             /// Not defined
             /// </summary>
             Undefined = 10,
