@@ -16,3 +16,25 @@ csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Micro
 for p in ReportSetting GWA; do (cd "$TalbezoDir/bin" && mono /usr/lib/mono/4.5/installutil.exe TALBEZO.AS.Provider.$p.dll >/dev/null); done
 # The SMBIOS driver's installer puts esmsswmi.dll in the System folder (on Mono: %TalbezoDir%\bin).
 ln -sf libesmsswmi.so "$TalbezoDir/bin/esmsswmi.dll"
+# What the sensor driver's installer writes: the NECRAS sensor description (Sensor00..03: one temperature,
+# voltage, fan and liquid-leak sensor) and the temperature thresholds of Sensor00.
+csharp -e 'Action<string, string, object> set = (key, name, value) => Microsoft.Win32.Registry.LocalMachine
+    .CreateSubKey(@"SYSTEM\CurrentControlSet\services\NECRAS\" + key).SetValue(name, value);
+set("Sensors", "NumberOfTemp", 1); set("Sensors", "TempOffset", 0); set("Sensors", "NumberOfVolt", 1); set("Sensors", "VoltOffset", 1);
+set("Sensors", "NumberOfFan", 1); set("Sensors", "FanOffset", 2); set("Sensors", "NumberOfWater", 1); set("Sensors", "WaterOffset", 3);
+set("Sensors", "SleepTime", 2000);
+set(@"Sensors\Sensor00", "IoControlCode", unchecked((int)0x81063C40)); set(@"Sensors\Sensor00", "Location", "System Temperature");
+set(@"Sensors\Sensor00", "PECIEnable", 0); set(@"Sensors\Sensor00", "DeviceType", 0);
+set(@"Sensors\Sensor01", "IoControlCode", unchecked((int)0x810C3D80)); set(@"Sensors\Sensor01", "Location", "CPU Core Voltage");
+set(@"Sensors\Sensor01", "DeviceType", 1); set(@"Sensors\Sensor01", "Shutdown", 0); set(@"Sensors\Sensor01", "NominalLevel", "1200");
+set(@"Sensors\Sensor01", "Multiplication", "1"); set(@"Sensors\Sensor01", "Addition", "0");
+set(@"Sensors\Sensor02", "IoControlCode", unchecked((int)0x810C3E40)); set(@"Sensors\Sensor02", "Location", "CPU Fan");
+set(@"Sensors\Sensor02", "DeviceType", 2); set(@"Sensors\Sensor02", "Tuning", 1);
+set(@"Sensors\Sensor03", "IoControlCode", unchecked((int)0x810D3FC0)); set(@"Sensors\Sensor03", "Location", "Liquid Leak Sensor");
+set(@"Sensors\Sensor03", "DeviceType", 3);
+set(@"TALBEZOAgent\Threshold\TempHighMjC0", "Threshold", 70); set(@"TALBEZOAgent\Threshold\TempHighMjC0", "LowWater", 65);
+set(@"TALBEZOAgent\Threshold\TempHighMnC0", "Threshold", 60); set(@"TALBEZOAgent\Threshold\TempHighMnC0", "LowWater", 55);
+set(@"TALBEZOAgent\Threshold\TempLowMjC0", "Threshold", 0); set(@"TALBEZOAgent\Threshold\TempLowMjC0", "HighWater", 5);
+set(@"TALBEZOAgent\Threshold\TempLowMnC0", "Threshold", 5); set(@"TALBEZOAgent\Threshold\TempLowMnC0", "HighWater", 10);'
+# Registration of the sensor provider's WMI classes (the product's installer runs installutil).
+(cd "$TalbezoDir/bin" && mono /usr/lib/mono/4.5/installutil.exe TALBEZO.AS.Provider.WS.dll >/dev/null)
