@@ -65,7 +65,7 @@ namespace TALBEZO.AS.Provider.Memory
 		internal static void SendUsageAlert(Alert type, AlertMode mode, DeviceType MemType, ulong newSize, long[] threshold)
 		{
 			// アラートを送信するモードではない。
-			if (type == Alert.None || mode == AlertMode.None)
+			if (type == Alert.Nothing || mode == AlertMode.None)
 			{
 				return;
 			}
@@ -79,17 +79,17 @@ namespace TALBEZO.AS.Provider.Memory
 			AlertEvent ev = AlertEventTable[PhysicalError];
 			param[1] = newSize;
 
-			if (MemType == DeviceType.Physical)
+			if (MemType == DeviceType.PhysicalMemory)
 			{
 				switch (type)
 				{
 					// The threshold indices follow the array built in MemoryStatus.UpdateAndAlert:
 					// 0 Fatal, 1 FatalRecover, 2 Warning, 3 WarningRecover.
-					case Alert.Error:
+					case Alert.Fatal:
 						ev = AlertEventTable[PhysicalError];
 						param[0] = threshold[0];
 						break;
-					case Alert.ErrorRecovered:
+					case Alert.FatalRecover:
 						ev = AlertEventTable[PhysicalErrorRecovered];
 						param[0] = threshold[1];
 						break;
@@ -97,24 +97,24 @@ namespace TALBEZO.AS.Provider.Memory
 						ev = AlertEventTable[PhysicalWarning];
 						param[0] = threshold[2];
 						break;
-					case Alert.WarningRecovered:
+					case Alert.WarningRecover:
 					// Any alert value not listed above is reported as a cleared warning;
-					// Alert.None has already returned.
+					// Alert.Nothing has already returned.
 					default:
 						ev = AlertEventTable[PhysicalWarningRecovered];
 						param[0] = threshold[3];
 						break;
 				}
 			}
-			else if (MemType == DeviceType.Virtual)
+			else if (MemType == DeviceType.VirtualMemory)
 			{
 				switch (type)
 				{
-					case Alert.Error:
+					case Alert.Fatal:
 						ev = AlertEventTable[VirtualError];
 						param[0] = threshold[0];
 						break;
-					case Alert.ErrorRecovered:
+					case Alert.FatalRecover:
 						ev = AlertEventTable[VirtualErrorRecovered];
 						param[0] = threshold[1];
 						break;
@@ -122,7 +122,7 @@ namespace TALBEZO.AS.Provider.Memory
 						ev = AlertEventTable[VirtualWarning];
 						param[0] = threshold[2];
 						break;
-					case Alert.WarningRecovered:
+					case Alert.WarningRecover:
 					default:
 						ev = AlertEventTable[VirtualWarningRecovered];
 						param[0] = threshold[3];
@@ -133,11 +133,11 @@ namespace TALBEZO.AS.Provider.Memory
 			{
 				switch (type)
 				{
-					case Alert.Error:
+					case Alert.Fatal:
 						ev = AlertEventTable[PageFileError];
 						param[0] = threshold[0];
 						break;
-					case Alert.ErrorRecovered:
+					case Alert.FatalRecover:
 						ev = AlertEventTable[PageFileErrorRecovered];
 						param[0] = threshold[1];
 						break;
@@ -145,7 +145,7 @@ namespace TALBEZO.AS.Provider.Memory
 						ev = AlertEventTable[PageFileWarning];
 						param[0] = threshold[2];
 						break;
-					case Alert.WarningRecovered:
+					case Alert.WarningRecover:
 					default:
 						ev = AlertEventTable[PageFileWarningRecovered];
 						param[0] = threshold[3];
@@ -198,11 +198,11 @@ namespace TALBEZO.AS.Provider.Memory
 			// writing anything.
 			AlertEvent ev = AlertEventTable[PhysicalInternalError];
 
-			if (MemType == DeviceType.Physical)
+			if (MemType == DeviceType.PhysicalMemory)
 			{
 				ev = AlertEventTable[PhysicalInternalError];
 			}
-			else if (MemType == DeviceType.Virtual)
+			else if (MemType == DeviceType.VirtualMemory)
 			{
 				ev = AlertEventTable[VirtualInternalError];
 			}
@@ -258,7 +258,7 @@ namespace TALBEZO.AS.Provider.Memory
 			}
 			catch (System.SystemException e)
 			{
-				MemoryTraceLog.OutputLog(DeviceType.Physical, TraceLog.Error, "{0}:{1}", e.GetType(), e.Message);
+				MemoryTraceLog.OutputLog(DeviceType.PhysicalMemory, TraceLog.Error, "{0}:{1}", e.GetType(), e.Message);
 				// These load failures return an empty table, so every later AlertEventTable lookup
 				// throws KeyNotFoundException. Other exceptions are rethrown; from the static
 				// initializer they surface as TypeInitializationException.
@@ -280,7 +280,7 @@ namespace TALBEZO.AS.Provider.Memory
 			// A root element with no children also leaves the table empty.
 			if ( 0 == tmpXmlDocument.DocumentElement.ChildNodes.Count )
 			{
-				MemoryTraceLog.OutputLog(DeviceType.Physical, TraceLog.Error, "Xml is abnormal.");
+				MemoryTraceLog.OutputLog(DeviceType.PhysicalMemory, TraceLog.Error, "Xml is abnormal.");
 				return tmpAlertEventList;
 			}
 			string useLang = "en";
@@ -294,7 +294,7 @@ namespace TALBEZO.AS.Provider.Memory
 				// Non-Event nodes, including XML comments, are skipped with a warning.
 				if (false == node.Name.Equals("Event"))
 				{
-					MemoryTraceLog.OutputLog(DeviceType.Physical, TraceLog.Warning, "unknown node name exists. {0}", node.Name);
+					MemoryTraceLog.OutputLog(DeviceType.PhysicalMemory, TraceLog.Warning, "unknown node name exists. {0}", node.Name);
 					continue;
 				}
 				string key;
@@ -343,7 +343,7 @@ namespace TALBEZO.AS.Provider.Memory
 			values.TryGetValue("Key", out key);
 			if (string.IsNullOrEmpty(key))
 			{
-				MemoryTraceLog.OutputLog(DeviceType.Physical, TraceLog.Warning, "Key element not exist");
+				MemoryTraceLog.OutputLog(DeviceType.PhysicalMemory, TraceLog.Warning, "Key element not exist");
 				return false;
 			}
 			try
@@ -355,7 +355,7 @@ namespace TALBEZO.AS.Provider.Memory
 			}
 			catch (System.SystemException e)
 			{
-				MemoryTraceLog.OutputLog(DeviceType.Physical, TraceLog.Error, "{0}:{1}", e.GetType(), e.Message);
+				MemoryTraceLog.OutputLog(DeviceType.PhysicalMemory, TraceLog.Error, "{0}:{1}", e.GetType(), e.Message);
 				if (    (e is System.ArgumentException)
 					 || (e is System.FormatException)
 					 || (e is System.OverflowException)

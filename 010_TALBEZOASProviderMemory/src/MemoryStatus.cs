@@ -65,7 +65,7 @@ namespace TALBEZO.AS.Provider.Memory
 			Alert retAlert;
 			// Sizes above Int64.MaxValue would turn negative in this cast.
 			this.stateMachine.DecideNext((Int64)nowSize, threshold, out retStatus, out retAlert);
-			if (retAlert != Alert.None)
+			if (retAlert != Alert.Nothing)
 			{
 				MemoryTraceLog.OutputLog(this.MemType, TraceLog.Trace, "nowSize:{0}", nowSize);
 				MemoryAlert.SendUsageAlert(retAlert, mode, this.MemType, nowSize, threshold);

@@ -75,10 +75,10 @@ namespace TALBEZO.AS.Provider.Memory
 			// is returned, including the "MemType Error" trace in MemoryAlert.
 			switch (memType)
 			{
-				case DeviceType.Physical:
+				case DeviceType.PhysicalMemory:
 					log = physicalMemoryLog;
 					break;
-				case DeviceType.Virtual:
+				case DeviceType.VirtualMemory:
 					log = virtualMemoryLog;
 					break;
 				case DeviceType.PageFile:

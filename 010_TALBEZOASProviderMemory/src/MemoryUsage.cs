@@ -27,7 +27,7 @@ namespace TALBEZO.AS.Provider.Memory
 			maxSize = 0;
 			memSize = 0;
 			// Any other type returns false, with both outputs set to 0.
-			if (memType != DeviceType.Physical && memType != DeviceType.Virtual && memType != DeviceType.PageFile)
+			if (memType != DeviceType.PhysicalMemory && memType != DeviceType.VirtualMemory && memType != DeviceType.PageFile)
 			{
 				MemoryTraceLog.MethodEnd(memType);
 				return false;
@@ -45,7 +45,7 @@ namespace TALBEZO.AS.Provider.Memory
 				MemoryTraceLog.OutputLog(memType, TraceLog.Trace, "Win32_OperatingSystem GetInstances Success");
 				switch (memType)
 				{
-					case DeviceType.Physical:
+					case DeviceType.PhysicalMemory:
 						// If several instances are returned, the last one wins. If none are
 						// returned, zeros are cached as a successful reading.
 						foreach (ManagementObject o in coll)
@@ -56,7 +56,7 @@ namespace TALBEZO.AS.Provider.Memory
 							tmpMemSize = tmpMaxSize - (UInt64)o["FreePhysicalMemory"];
 						}
 						break;
-					case DeviceType.Virtual:
+					case DeviceType.VirtualMemory:
 						foreach (ManagementObject o in coll)
 						{
 							tmpMaxSize = (UInt64)o["TotalVirtualMemorySize"];

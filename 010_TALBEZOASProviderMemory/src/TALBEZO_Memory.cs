@@ -508,7 +508,7 @@ namespace TALBEZO.AS.Provider.Memory
             {
                 MemoryTraceLog.MethodStart(MemType);
                 UInt64 total;
-                MemoryStatus status = MemoryStatus.Normal;
+                DeviceStatus status = DeviceStatus.Normal;
 
                 try
                 {
@@ -520,7 +520,7 @@ namespace TALBEZO.AS.Provider.Memory
 
                         //監視が停止している場合は、ここで状態を更新する。
                         //監視スレッドが動いている場合は、監視スレッドで状態を更新する。
-                        if (memoryMonitor.MonitorSetting.MonitorFlag == MonitorFlag.ENABLE)
+                        if (memoryMonitor.MonitorSetting.MonitorFlag == 1)
                         {
                             MonitorThreshold threshold = memoryMonitor.MonitorSetting.ThresholdSet.Upper;
 

@@ -23,19 +23,19 @@ namespace TALBEZO.AS.Provider.Memory
         /// </summary>
         static TALBEZO_PageFile()
         {
-            MemoryTraceLog.MethodStart(DeviceType.PAGEFILE);//「static TALBEZO_PageFile()」は文字列判定をしません
+            MemoryTraceLog.MethodStart(DeviceType.PageFile);//「static TALBEZO_PageFile()」は文字列判定をしません
 
             // Runs once, before the first Bind. MemType and memoryMonitor must be set before Bind
             // or any member uses them.
             memory = new TALBEZO_PageFile();
-            memory.MemType = DeviceType.PAGEFILE;
+            memory.MemType = DeviceType.PageFile;
             memory.memoryMonitor = new MemoryMonitor(memory.MemType);
 
             //スレッド起動処理
             Thread thread = new Thread(memory.memoryMonitor.prefetchWmiGinfo);
             thread.Start();
 
-            MemoryTraceLog.MethodEnd(DeviceType.PAGEFILE); //「static TALBEZO_PageFile()」は文字列判定をしません
+            MemoryTraceLog.MethodEnd(DeviceType.PageFile); //「static TALBEZO_PageFile()」は文字列判定をしません
         }
 
         /// <summary>

@@ -23,19 +23,19 @@ namespace TALBEZO.AS.Provider.Memory
         /// </summary>
         static TALBEZO_PhysicalMemory()
         {
-            MemoryTraceLog.MethodStart(DeviceType.PHYSICAL);//「static TALBEZO_PhysicalMemory()」は文字列判定をしません
+            MemoryTraceLog.MethodStart(DeviceType.PhysicalMemory);//「static TALBEZO_PhysicalMemory()」は文字列判定をしません
 
             // Runs once, before the first Bind. MemType and memoryMonitor must be set before Bind
             // or any member uses them.
             memory = new TALBEZO_PhysicalMemory();
-            memory.MemType = DeviceType.PHYSICAL;
+            memory.MemType = DeviceType.PhysicalMemory;
             memory.memoryMonitor = new MemoryMonitor(memory.MemType);
 
             //スレッド起動処理
             Thread thread = new Thread(memory.memoryMonitor.prefetchWmiGinfo);
             thread.Start();
 
-            MemoryTraceLog.MethodEnd(DeviceType.PHYSICAL);//「static TALBEZO_PhysicalMemory()」は文字列判定をしません
+            MemoryTraceLog.MethodEnd(DeviceType.PhysicalMemory);//「static TALBEZO_PhysicalMemory()」は文字列判定をしません
         }
 
         /// <summary>

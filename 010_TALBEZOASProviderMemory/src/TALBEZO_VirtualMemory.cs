@@ -23,19 +23,19 @@ namespace TALBEZO.AS.Provider.Memory
         /// </summary>
         static TALBEZO_VirtualMemory()
         {
-            MemoryTraceLog.MethodStart(DeviceType.VIRTUAL);//「static TALBEZO_VirtualMemory()」は文字列判定をしません
+            MemoryTraceLog.MethodStart(DeviceType.VirtualMemory);//「static TALBEZO_VirtualMemory()」は文字列判定をしません
 
             // Runs once, before the first Bind. MemType and memoryMonitor must be set before Bind
             // or any member uses them.
             memory = new TALBEZO_VirtualMemory();
-            memory.MemType = DeviceType.VIRTUAL;
+            memory.MemType = DeviceType.VirtualMemory;
             memory.memoryMonitor = new MemoryMonitor(memory.MemType);
 
             //スレッド起動処理
             Thread thread = new Thread(memory.memoryMonitor.prefetchWmiGinfo);
             thread.Start();
 
-            MemoryTraceLog.MethodEnd(DeviceType.VIRTUAL);//「static TALBEZO_VirtualMemory()」は文字列判定をしません
+            MemoryTraceLog.MethodEnd(DeviceType.VirtualMemory);//「static TALBEZO_VirtualMemory()」は文字列判定をしません
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-using TALBEZO.AS.Common.TraceLog;
+using TraceLog = TALBEZO.AS.Common.TraceLog;
 using System.Globalization;
 
 namespace TALBEZO.AS.Provider.Monitor
@@ -46,8 +46,8 @@ namespace TALBEZO.AS.Provider.Monitor
                     string path = string.Empty;
                     if (Default == false)
                     {
-                        // Example: type Device, index 2 gives
-                        // SOFTWARE\CALTETIX\TALBEZOAgent\Threshold\Device2HighMj.
+                        // Example: type CPU, index 2 gives
+                        // SOFTWARE\CALTETIX\TALBEZOAgent\Threshold\CPU2HighMj.
                         path = thresholdPath + DeviceType.ToString() + DeviceIndex.ToString(CultureInfo.InvariantCulture) + addStringForFatal;
                         LogUtil.Logger.OutputLog(TraceLog.TraceLog.Debug, "get threshold.{0}", path);
                     }
@@ -58,7 +58,7 @@ namespace TALBEZO.AS.Provider.Monitor
                     }
                     // Device limits live as DWORD values and every other type as QWORD; setters
                     // must use the same kind or the next get fails its kind check.
-                    if (DeviceType == DeviceType.Device)
+                    if (DeviceType == DeviceType.CPU)
                     {
                         int dword;
                         // A missing value is written back with this default, except when the
@@ -97,7 +97,7 @@ namespace TALBEZO.AS.Provider.Monitor
                 LogUtil.Logger.OutputLog(TraceLog.TraceLog.Debug, "start.");
 
                 string path = thresholdPath + DeviceType.ToString() + DeviceIndex.ToString(CultureInfo.InvariantCulture) + addStringForFatal;
-                if (DeviceType == DeviceType.Device)
+                if (DeviceType == DeviceType.CPU)
                 {
                     // Narrowing to int drops the upper 32 bits, so values beyond the int range are
                     // not stored as given.
@@ -146,7 +146,7 @@ namespace TALBEZO.AS.Provider.Monitor
                         LogUtil.Logger.OutputLog(TraceLog.TraceLog.Debug, "get default.{0}", path);
                     }
 
-                    if (DeviceType == DeviceType.Device)
+                    if (DeviceType == DeviceType.CPU)
                     {
                         int dword;
                         RegistryAccess.GetDword(path, lowWaterValueName, (int)fatalRecoverDefault, out dword);
@@ -181,7 +181,7 @@ namespace TALBEZO.AS.Provider.Monitor
                 LogUtil.Logger.OutputLog(TraceLog.TraceLog.Debug, "start.");
 
                 string path = thresholdPath + DeviceType.ToString() + DeviceIndex.ToString(CultureInfo.InvariantCulture) + addStringForFatal;
-                if (DeviceType == DeviceType.Device)
+                if (DeviceType == DeviceType.CPU)
                 {
                     RegistryAccess.SetDword(path, lowWaterValueName, (int)data);
                 }
@@ -227,7 +227,7 @@ namespace TALBEZO.AS.Provider.Monitor
                         LogUtil.Logger.OutputLog(TraceLog.TraceLog.Debug, "get default.{0}", path);
                     }
 
-                    if (DeviceType == DeviceType.Device)
+                    if (DeviceType == DeviceType.CPU)
                     {
                         int dword;
                         RegistryAccess.GetDword(path, thresholeValueName, (int)warningDefault, out dword);
@@ -261,7 +261,7 @@ namespace TALBEZO.AS.Provider.Monitor
                 LogUtil.Logger.OutputLog(TraceLog.TraceLog.Debug, "start.");
 
                 string path = thresholdPath + DeviceType.ToString() + DeviceIndex.ToString(CultureInfo.InvariantCulture) + addStringForWarning;
-                if (DeviceType == DeviceType.Device)
+                if (DeviceType == DeviceType.CPU)
                 {
                     RegistryAccess.SetDword(path, thresholeValueName, (int)data);
                 }
@@ -302,7 +302,7 @@ namespace TALBEZO.AS.Provider.Monitor
                         LogUtil.Logger.OutputLog(TraceLog.TraceLog.Debug, "get default.{0}", path);
                     }
 
-                    if (DeviceType == DeviceType.Device)
+                    if (DeviceType == DeviceType.CPU)
                     {
                         int dword;
                         RegistryAccess.GetDword(path, lowWaterValueName, (int)warningRecoverDefault, out dword);
@@ -336,7 +336,7 @@ namespace TALBEZO.AS.Provider.Monitor
 
 
                 string path = thresholdPath + DeviceType.ToString() + DeviceIndex.ToString(CultureInfo.InvariantCulture) + addStringForWarning;
-                if (DeviceType == DeviceType.Device)
+                if (DeviceType == DeviceType.CPU)
                 {
                     RegistryAccess.SetDword(path, lowWaterValueName, (int)data);
                 }
@@ -360,7 +360,7 @@ namespace TALBEZO.AS.Provider.Monitor
             Direction = direction;
             Default = _default;
 
-            if (DeviceType == Provider.Monitor.DeviceType.Device)
+            if (DeviceType == Provider.Monitor.DeviceType.CPU)
             {
                 fatalDefault = (long)100;
                 fatalRecoverDefault = (long)97;

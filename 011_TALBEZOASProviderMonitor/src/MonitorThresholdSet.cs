@@ -1,4 +1,4 @@
-using TALBEZO.AS.Common.TraceLog;
+using TraceLog = TALBEZO.AS.Common.TraceLog;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -42,7 +42,7 @@ namespace TALBEZO.AS.Provider.Monitor
             string path = thresholdRegPath + type.ToString() + index.ToString(CultureInfo.InvariantCulture) + addRegPathForMax;
             // Max and min use the same DWORD/QWORD split as the thresholds; Device is bounded by 0
             // and 100 when nothing is stored.
-            if (type == Provider.Monitor.DeviceType.Device)
+            if (type == Provider.Monitor.DeviceType.CPU)
             {
                 int dword = 0;
                 RegistryAccess.GetDword(path, maxValueName, (int)100, out dword);
@@ -58,7 +58,7 @@ namespace TALBEZO.AS.Provider.Monitor
             }
 
             path = thresholdRegPath + type.ToString() + index.ToString(CultureInfo.InvariantCulture) + addRegPathForMin;
-            if (type == Provider.Monitor.DeviceType.Device)
+            if (type == Provider.Monitor.DeviceType.CPU)
             {
                 int dword = 0; 
                 RegistryAccess.GetDword(path, minValueName, (int)0, out dword);

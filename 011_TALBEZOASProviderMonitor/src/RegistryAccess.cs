@@ -1,4 +1,4 @@
-using TALBEZO.AS.Common.TraceLog;
+using TraceLog = TALBEZO.AS.Common.TraceLog;
 using Microsoft.Win32;
 using System;
 using System.IO;
@@ -57,9 +57,10 @@ namespace TALBEZO.AS.Provider.Monitor
 
                     try
                     {
-                        // GetValueKind throws IOException when the value does not exist, which is
-                        // how a missing value is detected below.
+                        // GetValueKind throws IOException when the value does not exist (Mono
+                        // returns Unknown instead), which is how a missing value is detected below.
                         var getKind = key.GetValueKind(valueName);
+                        if (getKind == RegistryValueKind.Unknown) throw new IOException(valueName);
                         // A value of the wrong kind is an error, not replaced by the default.
                         if (getKind != kind)
                         {

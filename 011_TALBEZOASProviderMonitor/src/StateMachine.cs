@@ -1,4 +1,4 @@
-using TALBEZO.AS.Common.TraceLog;
+using TraceLog = TALBEZO.AS.Common.TraceLog;
 using System;
 
 namespace TALBEZO.AS.Provider.Monitor
