@@ -38,3 +38,10 @@ set(@"TALBEZOAgent\Threshold\TempLowMjC0", "Threshold", 0); set(@"TALBEZOAgent\T
 set(@"TALBEZOAgent\Threshold\TempLowMnC0", "Threshold", 5); set(@"TALBEZOAgent\Threshold\TempLowMnC0", "HighWater", 10);'
 # Registration of the sensor provider's WMI classes (the product's installer runs installutil).
 (cd "$TalbezoDir/bin" && mono /usr/lib/mono/4.5/installutil.exe TALBEZO.AS.Provider.WS.dll >/dev/null)
+# The product's installer: service mode on (TALBEZO_GeneralInformation.InstalledServiceMode).
+csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\CALTETIX\TALBEZOAgent", "InstalledServiceMode", 1, Microsoft.Win32.RegistryValueKind.DWord);'
+# The memory monitors' event source, made once here: Mono's local event log fails when two threads create sources at once.
+csharp -e 'System.Diagnostics.EventLog.CreateEventSource("TALBEZOMemoryUsage", "Application");'
+# The product's installer: registers the WMI provider classes (in the WMI stand-in's repository).
+(cd "$TalbezoDir/bin" && mono /usr/lib/mono/4.5/installutil.exe TALBEZO.AS.Provider.GeneralInformation.dll >/dev/null)
+(cd "$TalbezoDir/bin" && mono /usr/lib/mono/4.5/installutil.exe TALBEZO.AS.Provider.Memory.dll >/dev/null)

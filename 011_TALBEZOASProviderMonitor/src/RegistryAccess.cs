@@ -47,6 +47,7 @@ namespace TALBEZO.AS.Provider.Monitor
             try
             {
                 // レジストリ情報取得
+                lock (typeof(Registry))
                 using (RegistryKey key = Registry.LocalMachine.CreateSubKey(path))
                 {
                     if (key == null)
@@ -129,6 +130,7 @@ namespace TALBEZO.AS.Provider.Monitor
             try
             {
                 // レジストリ情報取得
+                lock (typeof(Registry))
                 using (RegistryKey key = Registry.LocalMachine.CreateSubKey(path))
                 {
                     if (key == null)

@@ -43,6 +43,7 @@ namespace System.Management
             }
             var builtin = EntityTypes(typeof(Repository).Assembly).FirstOrDefault(t => string.Equals(t.Name, className, StringComparison.OrdinalIgnoreCase));
             if (builtin != null) return builtin;
+            lock (local)
             using (var key = Registry.LocalMachine.OpenSubKey(ClassesKey + "\\" + className))
             {
                 if (key == null) return null;
