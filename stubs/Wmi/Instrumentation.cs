@@ -63,8 +63,8 @@ namespace System.Management.Instrumentation
     {
         public override void Install(IDictionary stateSaver)
         {
-            base.Install(stateSaver);
             foreach (var t in Repository.EntityTypes(GetType().Assembly)) Repository.Register(t);
+            base.Install(stateSaver);
         }
 
         public override void Uninstall(IDictionary savedState)
