@@ -12,8 +12,10 @@ cp -r build/bin "$TalbezoDir/bin"
 mkdir -p "$TalbezoDir/GatewayAgent" && cp stubs/GatewayAgent/nm.exe "$TalbezoDir/GatewayAgent/"
 csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\CALTETIX\GatewayAgent", "InstallAddress", Environment.GetEnvironmentVariable("TalbezoDir") + "/GatewayAgent/");'
 csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\GatewayAgent", "DisplayName", "CALTETIX ICT Device Visualize Service Agent"); Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\GatewayAgent", "DisplayVersion", "1.0.0");'
-# The report-setting and GatewayAgent-setting WMI providers, as the product's installer registers them.
-for p in ReportSetting GWA; do (cd "$TalbezoDir/bin" && mono /usr/lib/mono/4.5/installutil.exe TALBEZO.AS.Provider.$p.dll >/dev/null); done
+# What the product's installer installs with installutil: LanneFenService (its key under
+# SYSTEM\CurrentControlSet\Services and its event source) and the WMI providers' classes.
+(cd "$TalbezoDir/bin" && mono /usr/lib/mono/4.5/installutil.exe LanneFenService.exe TALBEZO.AS.Provider.GeneralInformation.dll \
+    TALBEZO.AS.Provider.ReportSetting.dll TALBEZO.AS.Provider.GWA.dll >/dev/null)
 # The SMBIOS driver's installer puts esmsswmi.dll in the System folder (on Mono: %TalbezoDir%\bin).
 ln -sf libesmsswmi.so "$TalbezoDir/bin/esmsswmi.dll"
 # What the sensor driver's installer writes: the NECRAS sensor description (Sensor00..03: one temperature,

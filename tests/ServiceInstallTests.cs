@@ -71,6 +71,7 @@ namespace Talbezo.Tests
             service.Stop();
             service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(60));
             Assert.True(TestEnv.Log("LanneFen.log").Split('\n').Any(line => line.Contains("[" + pid + "]") && line.Contains("end OnStop")));
+            new ProjectInstaller().Uninstall(null);
 
             try
             {

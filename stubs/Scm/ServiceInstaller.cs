@@ -59,7 +59,8 @@ namespace System.ServiceProcess
         {
             public override void Install(IDictionary stateSaver)
             {
-                if (!EventLog.SourceExists(Source)) EventLog.CreateEventSource(Source, Log);
+                if (EventLog.SourceExists(Source)) EventLog.DeleteEventSource(Source);
+                EventLog.CreateEventSource(Source, Log);
             }
 
             public override void Uninstall(IDictionary savedState)
