@@ -15,7 +15,8 @@ csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Micro
 # What the product's installer installs with installutil: LanneFenService (its key under
 # SYSTEM\CurrentControlSet\Services and its event source) and the WMI providers' classes.
 (cd "$TalbezoDir/bin" && mono /usr/lib/mono/4.5/installutil.exe LanneFenService.exe TALBEZO.AS.Provider.GeneralInformation.dll \
-    TALBEZO.AS.Provider.ReportSetting.dll TALBEZO.AS.Provider.GWA.dll >/dev/null)
+    TALBEZO.AS.Provider.ReportSetting.dll TALBEZO.AS.Provider.GWA.dll TALBEZO.AS.Provider.WS.dll \
+    TALBEZO.AS.Provider.Memory.dll >/dev/null)
 # The SMBIOS driver's installer puts esmsswmi.dll in the System folder (on Mono: %TalbezoDir%\bin).
 ln -sf libesmsswmi.so "$TalbezoDir/bin/esmsswmi.dll"
 # What the sensor driver's installer writes: the NECRAS sensor description (Sensor00..03: one temperature,
@@ -38,12 +39,7 @@ set(@"TALBEZOAgent\Threshold\TempHighMjC0", "Threshold", 70); set(@"TALBEZOAgent
 set(@"TALBEZOAgent\Threshold\TempHighMnC0", "Threshold", 60); set(@"TALBEZOAgent\Threshold\TempHighMnC0", "LowWater", 55);
 set(@"TALBEZOAgent\Threshold\TempLowMjC0", "Threshold", 0); set(@"TALBEZOAgent\Threshold\TempLowMjC0", "HighWater", 5);
 set(@"TALBEZOAgent\Threshold\TempLowMnC0", "Threshold", 5); set(@"TALBEZOAgent\Threshold\TempLowMnC0", "HighWater", 10);'
-# Registration of the sensor provider's WMI classes (the product's installer runs installutil).
-(cd "$TalbezoDir/bin" && mono /usr/lib/mono/4.5/installutil.exe TALBEZO.AS.Provider.WS.dll >/dev/null)
 # The product's installer: service mode on (TALBEZO_GeneralInformation.InstalledServiceMode).
 csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\CALTETIX\TALBEZOAgent", "InstalledServiceMode", 1, Microsoft.Win32.RegistryValueKind.DWord);'
 # The memory monitors' event source, made once here: Mono's local event log fails when two threads create sources at once.
 csharp -e 'System.Diagnostics.EventLog.CreateEventSource("TALBEZOMemoryUsage", "Application");'
-# The product's installer: registers the WMI provider classes (in the WMI stand-in's repository).
-(cd "$TalbezoDir/bin" && mono /usr/lib/mono/4.5/installutil.exe TALBEZO.AS.Provider.GeneralInformation.dll >/dev/null)
-(cd "$TalbezoDir/bin" && mono /usr/lib/mono/4.5/installutil.exe TALBEZO.AS.Provider.Memory.dll >/dev/null)
