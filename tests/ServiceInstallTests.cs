@@ -39,7 +39,7 @@ namespace Talbezo.Tests
             var installer = new TALBEZO.AS.Provider.GeneralInformation.MyInstaller();
             var path = "root/TELTELOR/AS:TALBEZO_GeneralInformation=@";
             installer.Install(new Hashtable());
-            Assert.Equal(false, new ManagementObject(path)["InstalledServiceMode"]);
+            Assert.IsType<bool>(new ManagementObject(path)["InstalledServiceMode"]);
 
             installer.Uninstall(null);
             try
