@@ -22,6 +22,12 @@ namespace CALTETIX.TELTELOR.AM.Common
             ,REPORT_LEVEL_TRACE = 5
             ,REPORT_LEVEL_DEBUG = 10
             ,REPORT_LEVEL_DETAIL = 15
+            ,ERROR = REPORT_LEVEL_ERROR
+            ,ERR = REPORT_LEVEL_ERROR
+            ,REPORT_LEVEL_WARNING = REPORT_LEVEL_STANDARD
+            ,REPORT_LEVEL_INFO = REPORT_LEVEL_STANDARD
+            ,REPORT_LEVEL_API_T1_IN = REPORT_LEVEL_TRACE
+            ,REPORT_LEVEL_ALL = REPORT_LEVEL_DETAIL
         } ;
 
         private static String LOG_FILE_NAME = "amprv.log";    // ログファイル名 The log filename
