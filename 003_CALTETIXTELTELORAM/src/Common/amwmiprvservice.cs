@@ -21,7 +21,7 @@ namespace CALTETIX.TELTELOR.AM.Common
         }
 
         /// <summary>
-        /// Registers the management providers. The first six are always registered; the rest depend
+        /// Registers the management providers. The first seven are always registered; the rest depend
         /// on which components the registry reports as installed.
         /// </summary>
         protected override void OnStart(string[] args)
@@ -38,6 +38,7 @@ namespace CALTETIX.TELTELOR.AM.Common
                 prvlist.AddLast(typeof(TALBEZO_ReportMethod));
                 prvlist.AddLast(typeof(TALBEZO_FromAgentTCPIP));
                 prvlist.AddLast(typeof(TALBEZO_ExpressMGMethod));
+                prvlist.AddLast(typeof(TALBEZO_FileTransfer));
 
                 if (AMCommFun.CheckExistProduct(AMCommVar.AMRegValSMInstStat))
                 {
