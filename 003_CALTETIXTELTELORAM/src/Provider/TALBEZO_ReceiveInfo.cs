@@ -63,12 +63,12 @@ namespace CALTETIX.TELTELOR.AM.Provider
             try
             {
                 string fullFolder = Path.GetFullPath(folderPath);
-                if (!fullFolder.EndsWith("\\"))
+                if (!fullFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 {
-                    fullFolder += "\\";
+                    fullFolder += Path.DirectorySeparatorChar;
                 }
                 string fullFile = Path.GetFullPath(filePath);
-                // The trailing backslash added above stops a sibling such as "ReportTable2\\a"
+                // The trailing separator added above stops a sibling such as "ReportTable2\\a"
                 // from matching on its prefix. The length test rejects the folder path itself.
                 return fullFile.Length > fullFolder.Length
                        && fullFile.StartsWith(fullFolder, StringComparison.OrdinalIgnoreCase);
@@ -214,7 +214,7 @@ namespace CALTETIX.TELTELOR.AM.Provider
                     foreach (string str in strFilelist)
                     {
                         //ファイル名だけを渡し,単品のプロバイダを呼ぶ
-                        TALBEZO_ReceiveInfo refInf = new TALBEZO_ReceiveInfo(str.Substring(str.LastIndexOf("\\") + 1));
+                        TALBEZO_ReceiveInfo refInf = new TALBEZO_ReceiveInfo(Path.GetFileName(str));
                         // The constructor sets m_szfileName only when the native check succeeds,
                         // so an empty name marks a file that failed the check or does not exist.
                         if (!refInf.m_szfileName.Equals(""))
@@ -372,10 +372,10 @@ namespace CALTETIX.TELTELOR.AM.Provider
                         retVal = Result.SC_NG;
                         // The names of failed files are appended, tab-separated, so one call can
                         // report several failures.
-                        errorMessage = errorMessage +"\t" + str.Substring(str.LastIndexOf("\\") + 1);
+                        errorMessage = errorMessage +"\t" + Path.GetFileName(str);
 
                         Logger.log(Logger.LogLevel.REPORT_LEVEL_ERROR, typeof(TALBEZO_ReceiveInfo).ToString() + "#registInfo:"
-                                   + "\tFailed to regist :" + str.Substring(str.LastIndexOf("\\") + 1));
+                                   + "\tFailed to regist :" + Path.GetFileName(str));
                     }
                     else
                     {
@@ -387,7 +387,7 @@ namespace CALTETIX.TELTELOR.AM.Provider
                         // 移動先に同名ファイルが含まれている場合は上書き
                         try
                         {
-                            FileInfo oFi = new FileInfo(strWorkFolder + str.Substring(str.LastIndexOf("\\") + 1));
+                            FileInfo oFi = new FileInfo(strWorkFolder + Path.GetFileName(str));
                             // File.Copy with overwrite fails on a read-only target, so that
                             // attribute is cleared first.
                             if (oFi.Exists && oFi.IsReadOnly) {
@@ -395,19 +395,19 @@ namespace CALTETIX.TELTELOR.AM.Provider
                             }
                             // The file is copied, not moved, and an existing file with the same
                             // name is overwritten. The source stays in the temp folder.
-                            File.Copy(str, strWorkFolder + str.Substring(str.LastIndexOf("\\") + 1), true);
+                            File.Copy(str, strWorkFolder + Path.GetFileName(str), true);
                             Logger.log(Logger.LogLevel.REPORT_LEVEL_STANDARD, typeof(TALBEZO_ReceiveInfo).ToString() + "#registInfo:"
-                                       + "\tRegisted receive info : " + str.Substring(str.LastIndexOf("\\") + 1));
+                                       + "\tRegisted receive info : " + Path.GetFileName(str));
                         }
                         catch (Exception e)
                         {
                             Logger.log(Logger.LogLevel.REPORT_LEVEL_ERROR, typeof(TALBEZO_ReceiveInfo).ToString() + "#registInfo:"
-                                       + "\tFailed to copy " + str + " to " + strWorkFolder + str.Substring(str.LastIndexOf("\\") + 1));
+                                       + "\tFailed to copy " + str + " to " + strWorkFolder + Path.GetFileName(str));
                             Logger.log(Logger.LogLevel.REPORT_LEVEL_ERROR , e.StackTrace);
                             retVal = Result.SC_NG;
                             // A copy failure is reported like a registration failure, with the
                             // file name appended.
-                            errorMessage = errorMessage +"\t" + str.Substring(str.LastIndexOf("\\") + 1);
+                            errorMessage = errorMessage +"\t" + Path.GetFileName(str);
                         }
                     }
                 }
