@@ -45,6 +45,7 @@ namespace CALTETIX.TELTELOR.AM.Common
             {
                 regKey = Registry.LocalMachine;
                 regKey = regKey.OpenSubKey(subKey);
+                name = Array.Find(regKey.GetValueNames(), n => string.Compare(n, name, true) == 0) ?? name;
                 value = regKey.GetValue(name, defaultValue);
             }
             catch (Exception ex)
@@ -378,6 +379,7 @@ namespace CALTETIX.TELTELOR.AM.Common
             {
                 regKey = Registry.LocalMachine;
                 regKey = regKey.OpenSubKey(subKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                name = Array.Find(regKey.GetValueNames(), n => string.Compare(n, name, true) == 0) ?? name;
                 regKey.SetValue(name, value, valueKind);
             }
             catch (Exception ex)

@@ -35,6 +35,10 @@ namespace CALTETIX.TELTELOR.AM.Provider
         {
             this.MethodKind = kind.Trim();
             this.MethodName = name.Trim();
+            lock (locker)
+            {
+                methodInstances.Add(this);
+            }
         }
 
         /// <summary>
