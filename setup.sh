@@ -43,3 +43,23 @@ set(@"TALBEZOAgent\Threshold\TempLowMnC0", "Threshold", 5); set(@"TALBEZOAgent\T
 csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\CALTETIX\TALBEZOAgent", "InstalledServiceMode", 1, Microsoft.Win32.RegistryValueKind.DWord);'
 # The memory monitors' event source, made once here: Mono's local event log fails when two threads create sources at once.
 csharp -e 'System.Diagnostics.EventLog.CreateEventSource("TALBEZOMemoryUsage", "Application");'
+# Alert Manager WMI service (003), as its installer writes them: the install flags, language and
+# versions, TempDir with the catalogue files (DATA\), NVBASE WorkDir with the ExpressReport(MG) and
+# report-table folders, the BaseSetting tree of both methods and the MS Teams report setting key.
+mkdir -p "$TalbezoDir/am" "$TalbezoDir/nvbase/AMWORK/EXP" "$TalbezoDir/nvbase/AMWORK/ReportTable"
+cp -r build/bin/DATA "$TalbezoDir/am/"
+csharp -e 'var hk = Microsoft.Win32.Registry.LocalMachine; var dir = Environment.GetEnvironmentVariable("TalbezoDir");
+var am = hk.CreateSubKey(@"SOFTWARE\CALTETIX\TALBEZOAlertMan");
+foreach (var flag in new[] { "InstAgent", "InstManager", "InstExtend", "InstExpressMG" }) am.SetValue(flag, 1);
+am.SetValue("InstallType", "US"); am.SetValue("AMVer", "4.3"); am.SetValue("AMExtVer", "4.3");
+am.SetValue("CopyRight", "Copyright (C) TALBEZO"); am.SetValue("TempDir", dir + "/am/");
+am.CreateSubKey("AMSADM").SetValue("ServiceControl", 0);
+hk.CreateSubKey(@"SOFTWARE\CALTETIX\NVBASE").SetValue("WorkDir", dir + "/nvbase/");
+hk.CreateSubKey(@"SOFTWARE\CALTETIX\NVBASE\AlertViewer\ReportTable\EventTriggerReport\ReportSetting\MS Teams").SetValue("Enabled", 0);
+foreach (var method in new[] { @"Receive\Receive from Agent (TCP/IP)", @"Report\ExpressReport(MG)" }) {
+    var key = am.CreateSubKey(@"BaseSetting\" + method);
+    foreach (var name in "BaseConfigure AddressConfigure Comment BitmapPath BaseDialogDLLName BaseDialogFunc AddressDialogDLLName AddressDialogFunc ReportDLLName ReportFunc PreLoad Resource AddressPressInfo CheckEnabledConfigure CheckEnabledDllName CheckEnabledFunc CheckScheduleConfigure CheckScheduleDllName CheckScheduleFunc".Split())
+        key.SetValue(name, "");
+    key.SetValue("DisplayName", method.Substring(method.IndexOf((char)92) + 1)); key.SetValue("Enabled", 0); key.SetValue("SecretReport", 0);
+    key.CreateSubKey("Setting"); }
+var mg = am.CreateSubKey(@"BaseSetting\Report\ExpressReport(MG)\Setting"); mg.SetValue("MDMode", "M"); mg.SetValue("Eto", "report@localhost");'
