@@ -6,6 +6,7 @@ using System.Management;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.ServiceProcess;
 using System.Text;
 using System.Threading;
 using CALTETIX.TELTELOR.AM.Common;
@@ -139,21 +140,34 @@ namespace Talbezo.Tests
         {
             Instances("TALBEZO_FromAgentTCPIP");
             const string group = Am + @"\BaseSetting\Receive\Receive from Agent (TCP/IP)";
+            const string services = @"SYSTEM\CurrentControlSet\services\";
+            Func<string, object> start = name => Registry.LocalMachine.OpenSubKey(services + name)?.GetValue("Start");
+            var dependent = new ServiceController("AMTestDependent");
             Ok(Call(Tcp, "setPropertyByName", "Enabled", "1", null));
             Assert.Equal(1, Registry.LocalMachine.OpenSubKey(group).GetValue("Enabled"));
             Registry.LocalMachine.CreateSubKey(Am + @"\AMSADM").SetValue("ServiceControl", 1);
+            Registry.LocalMachine.CreateSubKey(services + "AMTestDependent").SetValue("ImagePath", Path.Combine(TestEnv.Bin, "CALTETIX.TELTELOR.AM.exe"));
+            Registry.LocalMachine.CreateSubKey(group + @"\Service\AMTestDependent");
             Registry.LocalMachine.CreateSubKey(group + @"\Service\AMTestSuppressed");
             Registry.LocalMachine.CreateSubKey(Am + @"\DependentService\AMTestSuppressed").SetValue("SuppressServiceControl", "1");
             try
             {
                 Ok(Call(Tcp, "setPropertyByName", "Enabled", "0", null));
-                Assert.Equal(0, Registry.LocalMachine.OpenSubKey(group).GetValue("Enabled"));
-                Assert.Null(Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\AMTestSuppressed"));
+                Assert.Equal(3, start("AMTestDependent"));
+                Ok(Call(Tcp, "setPropertyByName", "Enabled", "1", null));
+                Assert.Equal(ServiceControllerStatus.Running, dependent.Status);
+                Assert.Equal(2, start("AMTestDependent"));
+                Ok(Call(Tcp, "setPropertyByName", "Enabled", "0", null));
+                Assert.Equal(ServiceControllerStatus.Stopped, dependent.Status);
+                Assert.Null(start("AMTestSuppressed"));
+                Registry.LocalMachine.CreateSubKey(group + @"\Service\AMTestNotInstalled");
+                Assert.Equal("Error occured when starting service.", Error(Call(Tcp, "setPropertyByName", "Enabled", "1", null)));
             }
             finally
             {
                 Registry.LocalMachine.CreateSubKey(Am + @"\AMSADM").SetValue("ServiceControl", 0);
                 Registry.LocalMachine.DeleteSubKeyTree(group + @"\Service");
+                if (dependent.Status == ServiceControllerStatus.Running) dependent.Stop();
             }
         }
 
