@@ -99,6 +99,8 @@ namespace System.Management
             set { changes[propertyName] = value; }
         }
 
+        public object GetPropertyValue(string propertyName) => this[propertyName];
+
         public void Put()
         {
             foreach (var change in changes)
