@@ -75,6 +75,7 @@ namespace System.Management
         internal string ClassName;
         internal Type EntityType;
         internal object Instance;
+        private Host remote;
 
         public ManagementObject(string path)
         {
@@ -93,6 +94,7 @@ namespace System.Management
         {
             get
             {
+                if (Forward(out var host)) return Host.Result(host.Get(this is ManagementClass, path, propertyName));
                 var member = FindMember(propertyName);
                 return Call(() => member is PropertyInfo p ? p.GetValue(Instance, null) : ((FieldInfo)member).GetValue(Instance));
             }
@@ -103,6 +105,12 @@ namespace System.Management
 
         public void Put()
         {
+            if (Forward(out var host))
+            {
+                Host.Result(host.Put(path, new Dictionary<string, object>(changes)));
+                changes.Clear();
+                return;
+            }
             foreach (var change in changes)
             {
                 var member = FindMember(change.Key);
@@ -116,6 +124,12 @@ namespace System.Management
 
         public object InvokeMethod(string methodName, object[] args)
         {
+            if (Forward(out var host))
+            {
+                var done = (object[])Host.Result(host.Invoke(this is ManagementClass, path, methodName, args));
+                if (args != null) Array.Copy(done, 1, args, 0, args.Length);
+                return done[0];
+            }
             Bind();
             var method = EntityType.GetMethods(All).FirstOrDefault(m => Attribute.IsDefined(m, typeof(ManagementTaskAttribute), true)
                 && string.Equals(m.Name, methodName, StringComparison.OrdinalIgnoreCase) && (m.IsStatic || Instance != null))
@@ -135,6 +149,13 @@ namespace System.Management
         }
 
         public void Dispose() { }
+
+        /// <summary>True when another process hosts the class's provider (Host.cs).</summary>
+        internal bool Forward(out Host host)
+        {
+            host = remote ?? (remote = path == null ? null : Host.For(Repository.Resolve(ClassName).Assembly));
+            return host != null;
+        }
 
         internal virtual void Bind()
         {
@@ -263,6 +284,7 @@ namespace System.Management
 
         public ManagementObjectCollection GetInstances()
         {
+            if (Forward(out var host)) return new ManagementObjectCollection(((string[])Host.Result(host.Instances(ClassName))).Select(p => new ManagementObject(p)).ToList());
             return new ManagementObjectCollection(Enumerate(Repository.Resolve(ClassName)).ToList());
         }
 

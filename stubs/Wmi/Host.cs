@@ -1,0 +1,118 @@
+// Stand-in for WMI's provider host process: WMI runs a provider in one host process and hands every client's
+// calls to it. Here the first live process that uses a provider assembly hosts it, and records its IPC channel under
+// HKLM\SOFTWARE\WmiStandIn\Hosts; other processes hand their calls to that process (.NET remoting), instances
+// named by their key paths. The Win32 classes of this stand-in are computed in the calling process.
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Management.Instrumentation;
+using System.Reflection;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
+using Microsoft.Win32;
+
+namespace System.Management
+{
+    internal class Host : MarshalByRefObject
+    {
+        private const string HostsKey = @"SOFTWARE\WmiStandIn\Hosts";
+        private static readonly string channel = "wmi-standin-" + Process.GetCurrentProcess().Id;
+        private static readonly Dictionary<string, Host> hosts = new Dictionary<string, Host>();
+        private static bool serving;
+
+        /// <summary>The host of the assembly's provider classes, or null when it is this process.</summary>
+        internal static Host For(Assembly assembly)
+        {
+            if (assembly == typeof(Host).Assembly) return null;
+            var name = assembly.GetName().Name;
+            lock (hosts)
+            {
+                if (hosts.TryGetValue(name, out var known)) return known;
+                using (var key = Registry.LocalMachine.CreateSubKey(HostsKey))
+                {
+                    Host host = null;
+                    if (key.GetValue(name) is string other && other != channel)
+                    {
+                        try
+                        {
+                            host = (Host)Activator.GetObject(typeof(Host), "ipc://" + other + "/Host");
+                            host.Ping();
+                        }
+                        catch (Exception)
+                        {
+                            host = null;
+                        }
+                    }
+                    if (host == null)
+                    {
+                        if (!serving)
+                        {
+                            ChannelServices.RegisterChannel(new IpcChannel(channel), false);
+                            RemotingServices.Marshal(new Host(), "Host");
+                            serving = true;
+                        }
+                        key.SetValue(name, channel);
+                    }
+                    return hosts[name] = host;
+                }
+            }
+        }
+
+        /// <summary>The result of a call made in the host, or the ManagementException it threw.</summary>
+        internal static object Result(object[] result)
+        {
+            if (result[1] != null) throw new ManagementException((ManagementStatus)result[1], (string)result[2]);
+            return result[0];
+        }
+
+        public override object InitializeLifetimeService() => null;
+
+        public void Ping() { }
+
+        public object[] Get(bool isClass, string path, string property) => Run(() => Open(isClass, path)[property]);
+
+        public object[] Put(string path, Dictionary<string, object> changes) => Run(() =>
+        {
+            var obj = new ManagementObject(path);
+            foreach (var change in changes) obj[change.Key] = change.Value;
+            obj.Put();
+            return null;
+        });
+
+        /// <summary>The method's result, followed by the arguments with the out parameters written back.</summary>
+        public object[] Invoke(bool isClass, string path, string method, object[] args) => Run(() =>
+            new[] { Open(isClass, path).InvokeMethod(method, args) }.Concat(args ?? new object[0]).ToArray());
+
+        public object[] Instances(string className) => Run(() =>
+            new ManagementClass(className).GetInstances().Cast<ManagementObject>().Select(KeyPath).ToArray());
+
+        private static ManagementObject Open(bool isClass, string path) => isClass ? new ManagementClass(path) : new ManagementObject(path);
+
+        private static object[] Run(Func<object> call)
+        {
+            try
+            {
+                return new[] { call(), null, null };
+            }
+            catch (ManagementException e)
+            {
+                return new object[] { null, e.ErrorCode, e.Message };
+            }
+        }
+
+        /// <summary>"Class.Key=value,..." from the instance's keys, "Class=@" for a singleton.</summary>
+        private static string KeyPath(ManagementObject obj)
+        {
+            var keys = obj.EntityType.GetProperties().Cast<MemberInfo>().Concat(obj.EntityType.GetFields())
+                .Where(m => Attribute.IsDefined(m, typeof(ManagementKeyAttribute), true))
+                .Select(m => (m.GetCustomAttribute<ManagementNameAttribute>(true)?.Name ?? m.Name) + "=" + Quote(obj[m.Name])).ToList();
+            return obj.ClassName + (keys.Count == 0 ? "=@" : "." + string.Join(",", keys));
+        }
+
+        private static string Quote(object value) => value is string s
+            ? "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\""
+            : Convert.ToString(value, CultureInfo.InvariantCulture);
+    }
+}
