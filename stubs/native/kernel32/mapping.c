@@ -1,10 +1,13 @@
 /* Stand-in for the kernel32 file-mapping functions: a named mapping backed by the page file is a POSIX shared
- * memory object (/dev/shm/<name>), shared between processes. As on Windows, it is created zero-filled when no
- * process holds it (each holder keeps a shared flock on it) and opened as it is otherwise. A mapping handle is
- * the object's file descriptor, so CloseHandle closes it. Win32 error codes are handed back through errno. */
+ * memory object, shared between the processes of one machine. A machine here is a registry folder
+ * (MONO_REGISTRY_PATH), so the object is /dev/shm/<hash of that folder>.<name>. As on Windows, it is created
+ * zero-filled when no process holds it (each holder keeps a shared flock on it) and opened as it is otherwise.
+ * A mapping handle is the object's file descriptor, so CloseHandle closes it. Win32 error codes are handed back
+ * through errno. */
 #include <errno.h>
 #include <fcntl.h>
 #include <pthread.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <sys/file.h>
@@ -26,15 +29,17 @@ static pthread_mutex_t views_lock = PTHREAD_MUTEX_INITIALIZER;
 void *CreateFileMapping(void *file, void *security, unsigned protect, unsigned size_high, unsigned size_low,
                         const char *name)
 {
-    char path[256] = "/";
+    const char *machine = getenv("MONO_REGISTRY_PATH");
+    unsigned hash = 2166136261u;
+    char path[256];
     off_t size = ((off_t)size_high << 32) | size_low;
-    struct stat st;
     int fd, created;
-    if (file != (void *)-1 || !name || !*name || protect != PAGE_READWRITE || size == 0 || strlen(name) > 250) {
+    if (file != (void *)-1 || !name || !*name || protect != PAGE_READWRITE || size == 0 || strlen(name) > 240) {
         errno = ERROR_INVALID_PARAMETER;
         return NULL;
     }
-    for (char *p = strcat(path, name) + 1; *p; p++)
+    for (const char *m = machine ? machine : ""; *m; m++) hash = (hash ^ (unsigned char)*m) * 16777619u;
+    for (char *p = path + snprintf(path, sizeof path, "/%08x.%s", hash, name) - strlen(name); *p; p++)
         if (*p == '/' || *p == '\\') *p = '_';
     fd = shm_open(path, O_RDWR | O_CREAT, 0600);
     if (fd < 0) {
@@ -42,8 +47,7 @@ void *CreateFileMapping(void *file, void *security, unsigned protect, unsigned s
         return NULL;
     }
     created = flock(fd, LOCK_EX | LOCK_NB) == 0;
-    if ((created && (ftruncate(fd, 0) != 0 || ftruncate(fd, size) != 0)) || flock(fd, LOCK_SH) != 0
-        || fstat(fd, &st) != 0) {
+    if ((created && (ftruncate(fd, 0) != 0 || ftruncate(fd, size) != 0)) || flock(fd, LOCK_SH) != 0) {
         close(fd);
         errno = ERROR_NOT_ENOUGH_MEMORY;
         return NULL;
