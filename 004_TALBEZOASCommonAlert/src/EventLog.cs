@@ -114,8 +114,10 @@ namespace TALBEZO.AS.Common.Alert
             try
             {
                 // The ID is widened to long without changing its value, so the severity bits reach
-                // the event log as given. Category is 0.
-                System.Diagnostics.EventLog.WriteEvent(eventSource, new System.Diagnostics.EventInstance((long)this.eventID, 0, evetnLogEntryType), this.dump, this.values);
+                // the event log as given. Category is 0. Mono's event log refuses IDs with customer or
+                // facility bits (it takes 16-bit event IDs only), so those bits are left out there.
+                long instanceId = Type.GetType("Mono.Runtime") == null ? this.eventID : this.eventID & 0xC000FFFF;
+                System.Diagnostics.EventLog.WriteEvent(eventSource, new System.Diagnostics.EventInstance(instanceId, 0, evetnLogEntryType), this.dump, this.values);
             }
             catch (ArgumentNullException argEx)
             {
