@@ -1,7 +1,8 @@
 // Stand-in for WMI's provider host process: WMI runs a provider in one host process and hands every client's
 // calls to it. Here the first live process that uses a provider assembly hosts it, and records its IPC channel under
 // HKLM\SOFTWARE\WmiStandIn\Hosts; other processes hand their calls to that process (.NET remoting), instances
-// named by their key paths. The Win32 classes of this stand-in are computed in the calling process.
+// named by their key paths. The application domains of one process all run the provider themselves, and the Win32
+// classes of this stand-in are computed in the calling process.
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
@@ -49,9 +50,16 @@ namespace System.Management
                     {
                         if (!serving)
                         {
-                            ChannelServices.RegisterChannel(new IpcChannel(channel), false);
-                            RemotingServices.Marshal(new Host(), "Host");
                             serving = true;
+                            try
+                            {
+                                ChannelServices.RegisterChannel(new IpcChannel(channel), false);
+                                RemotingServices.Marshal(new Host(), "Host");
+                            }
+                            catch (Exception e) when (e.GetBaseException() is InvalidOperationException)
+                            {
+                                // Another application domain of this process serves the channel already.
+                            }
                         }
                         key.SetValue(name, channel);
                     }
