@@ -1,9 +1,9 @@
 /* Stand-in for the kernel32 file-mapping functions: a named mapping backed by the page file is a POSIX shared
  * memory object, shared between the processes of one machine. A machine here is a registry folder
  * (MONO_REGISTRY_PATH), so the object is /dev/shm/<hash of that folder>.<name>. As on Windows, it is created
- * zero-filled when no process holds it (each holder keeps a shared flock on it) and opened as it is otherwise.
- * A mapping handle is the object's file descriptor, so CloseHandle closes it. Win32 error codes are handed back
- * through errno. */
+ * zero-filled when no process holds it (each holder keeps a shared flock on it), opened as it is otherwise, and
+ * removed when its last handle is closed. A mapping handle is the object's file descriptor, so CloseHandle closes
+ * it (and the descriptors of kernel32/device.c). Win32 error codes are handed back through errno. */
 #include <errno.h>
 #include <fcntl.h>
 #include <pthread.h>
@@ -107,9 +107,19 @@ int UnmapViewOfFile(void *addr)
     return 1;
 }
 
-__attribute__((weak)) int CloseHandle(void *handle)
+/* Closes a handle of any kind; the last handle of a mapping removes its object, as on Windows. */
+int CloseHandle(void *handle)
 {
-    if (close((int)(long)handle) != 0) {
+    char link[64], path[300];
+    int fd = (int)(long)handle;
+    ssize_t n;
+    snprintf(link, sizeof link, "/proc/self/fd/%d", fd);
+    n = readlink(link, path, sizeof path - 1);
+    if (n > 9 && !strncmp(path, "/dev/shm/", 9) && flock(fd, LOCK_EX | LOCK_NB) == 0) {
+        path[n] = 0;
+        shm_unlink(path + 8);
+    }
+    if (close(fd) != 0) {
         errno = ERROR_INVALID_HANDLE;
         return 0;
     }
