@@ -23,15 +23,14 @@ namespace Talbezo.Tests
             TestEnv.Init();
             foreach (var type in new[] { typeof(TALBEZO_FileSystem), typeof(TALBEZO_FileSystemConfig), typeof(TALBEZO_FileSystemTotalNumber), typeof(TALBEZO_FileSystemThread) })
                 InstrumentationManager.RegisterType(type);
+            ServiceMode(0);
+            _ = new ManagementObject("TALBEZO_FileSystemThread=@")["ThreadRunning"];  // the provider takes up the mode here
         }
 
-        /// <summary>Back to the state of the other tests: no watch thread, not service mode (which the provider
-        /// takes up again when ThreadRunning is read).</summary>
+        /// <summary>A watch thread left running would keep the test process alive.</summary>
         public void Dispose()
         {
             new ManagementClass("TALBEZO_FileSystemThread").InvokeMethod("StopMonitoringThread", null);
-            ServiceMode(0);
-            _ = new ManagementObject("TALBEZO_FileSystemThread=@")["ThreadRunning"];
         }
 
         private static void ServiceMode(int on) =>
