@@ -16,7 +16,7 @@ csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Micro
 # SYSTEM\CurrentControlSet\Services and its event source) and the WMI providers' classes.
 (cd "$TalbezoDir/bin" && mono /usr/lib/mono/4.5/installutil.exe LanneFenService.exe TALBEZO.AS.Provider.GeneralInformation.dll \
     TALBEZO.AS.Provider.ReportSetting.dll TALBEZO.AS.Provider.GWA.dll TALBEZO.AS.Provider.WS.dll \
-    TALBEZO.AS.Provider.Memory.dll >/dev/null)
+    TALBEZO.AS.Provider.Memory.dll TALBEZO_FileSystemProvider.dll >/dev/null)
 # The SMBIOS driver's installer puts esmsswmi.dll in the System folder (on Mono: %TalbezoDir%\bin).
 ln -sf libesmsswmi.so "$TalbezoDir/bin/esmsswmi.dll"
 # What the sensor driver's installer writes: the NECRAS sensor description (Sensor00..03: one temperature,
@@ -43,6 +43,8 @@ set(@"TALBEZOAgent\Threshold\TempLowMnC0", "Threshold", 5); set(@"TALBEZOAgent\T
 csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\CALTETIX\TALBEZOAgent", "InstalledServiceMode", 1, Microsoft.Win32.RegistryValueKind.DWord);'
 # The memory monitors' event source, made once here: Mono's local event log fails when two threads create sources at once.
 csharp -e 'System.Diagnostics.EventLog.CreateEventSource("TALBEZOMemoryUsage", "Application");'
+# The file-system provider's event source, made once here as the memory monitors' one.
+csharp -e 'if (!System.Diagnostics.EventLog.SourceExists("ESMFSService")) System.Diagnostics.EventLog.CreateEventSource("ESMFSService", "Application");'
 # Alert Manager WMI service (003), as its installer writes them: the install flags, language and
 # versions, TempDir with the catalogue files (DATA\), NVBASE WorkDir with the ExpressReport(MG) and
 # report-table folders, the BaseSetting tree of both methods and the MS Teams report setting key.
