@@ -65,3 +65,17 @@ foreach (var method in new[] { @"Receive\Receive from Agent (TCP/IP)", @"Report\
     key.SetValue("DisplayName", method.Substring(method.IndexOf((char)92) + 1)); key.SetValue("Enabled", 0); key.SetValue("SecretReport", 0);
     key.CreateSubKey("Setting"); }
 var mg = am.CreateSubKey(@"BaseSetting\Report\ExpressReport(MG)\Setting"); mg.SetValue("MDMode", "M"); mg.SetValue("Eto", "report@localhost");'
+# AMRPTSet (002): the report settings as a user leaves them (InstAgent and TempDir are the Alert Manager's above),
+# and AlertManagerMainService (another product's service, here its stand-in) as its installer installs it.
+csharp -e 'var am = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\CALTETIX\TALBEZOAlertMan");
+am.CreateSubKey(@"BaseSetting\Report\Manager (SNMP)").SetValue("Enabled", 1);
+am.CreateSubKey(@"BaseSetting\Report\Manager (TCP/IP In-Band)").SetValue("Enabled", 0);
+am.CreateSubKey(@"Destination\ID_LIST\SNMP01").SetValue("Method", "Manager (SNMP)");
+var d = am.CreateSubKey(@"Destination\ID_LIST\TCPIP01"); d.SetValue("Method", "Manager (TCP/IP In-Band)");
+d.CreateSubKey("Address").SetValue("IPorHost", "localhost"); d.CreateSubKey("Address").SetValue("PortNumber", 31134);
+var e = am.CreateSubKey(@"ReportTable\EventLog\Application\LanneFenService\C0002392"); e.SetValue("ManuFlag", 1);
+e.CreateSubKey("EventSetting").SetValue("Action", 0); e.CreateSubKey("EventSetting").SetValue("TrapName", "LanneFen stopped");
+e.CreateSubKey(@"DestinationSetting\ID_LIST\SNMP01"); e.CreateSubKey(@"DestinationSetting\GID_LIST").Close();
+var svc = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Services\AlertManagerMainService");
+svc.SetValue("DisplayName", "AlertManagerMainService"); svc.SetValue("Start", 2);
+svc.SetValue("ImagePath", Environment.GetEnvironmentVariable("TalbezoDir") + "/bin/AlertManagerMainService.exe"); svc.Close();' >/dev/null
