@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Reflection;
+using System.ServiceProcess;
 using Microsoft.Win32;
 using Xunit;
 
@@ -8,17 +10,21 @@ namespace Talbezo.Tests
     public class AMRPTSetTests
     {
         private const string AM = @"SOFTWARE\CALTETIX\TALBEZOAlertMan";
-        private static readonly string Temp = Path.Combine(TestEnv.Root, "log") + "/";
+        private static readonly string Temp = Path.Combine(TestEnv.Root, "am") + "/";
+        private static readonly string ServiceLock = Path.Combine(TestEnv.Bin, "AlertManagerMainService.lock");
         private readonly RegistryKey am;
 
         public AMRPTSetTests()
         {
             TestEnv.Init();
-            Registry.LocalMachine.DeleteSubKeyTree(AM, false);
             am = Registry.LocalMachine.CreateSubKey(AM);
+            foreach (var tree in new[] { "Destination", "ReportTable" }) am.DeleteSubKeyTree(tree, false);
             am.SetValue("InstAgent", 1);
+            am.SetValue("InstallType", "US");
             am.SetValue("TempDir", Temp);
             am.CreateSubKey(@"BaseSetting\Report\Manager (SNMP)").SetValue("Enabled", 1);
+            am.CreateSubKey(@"BaseSetting\Report\Manager (TCP/IP In-Band)").SetValue("Enabled", 0);
+            Directory.CreateDirectory(Temp);
             File.Delete(Temp + "AMRptSetRecord.log");
             Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Services\AlertManagerMainService")
                 .SetValue("ImagePath", Path.Combine(TestEnv.Bin, "AlertManagerMainService.exe"));
@@ -30,7 +36,7 @@ namespace Talbezo.Tests
         private object Value(string key, string name) => am.OpenSubKey(key)?.GetValue(name);
 
         private static void Xml(string body, string serverAgent = "SA") => File.WriteAllText(Temp + "AmSetting.XML",
-            $"<SettingList><AlertManager lang=\"JAPAN\" OS=\"Windows\" ServerAgent=\"{serverAgent}\">{body}</AlertManager></SettingList>");
+            $"<SettingList><AlertManager lang=\"US\" OS=\"Windows\" ServerAgent=\"{serverAgent}\">{body}</AlertManager></SettingList>");
 
         [Fact]
         public void GetThenSetRestoresTheSettings()
@@ -50,7 +56,21 @@ namespace Talbezo.Tests
             am.OpenSubKey(@"BaseSetting\Report\Manager (SNMP)", true).SetValue("Enabled", 0);
             am.DeleteSubKeyTree("Destination");
             am.DeleteSubKeyTree("ReportTable");
-            Assert.Equal(0, Run("set"));
+            var service = new ServiceController("AlertManagerMainService");
+            service.Start();
+            service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
+            var pid = File.ReadAllText(ServiceLock);
+            try
+            {
+                Assert.Equal(0, Run("set"));
+                Assert.Equal(ServiceControllerStatus.Running, service.Status);
+                Assert.NotEqual(pid, File.ReadAllText(ServiceLock));
+            }
+            finally
+            {
+                service.Stop();
+                service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+            }
 
             Assert.Equal(1, Value(@"BaseSetting\Report\Manager (SNMP)", "Enabled"));
             Assert.Equal("Manager (TCP/IP In-Band)", Value(@"Destination\ID_LIST\TCPIP01", "Method"));
@@ -100,6 +120,7 @@ namespace Talbezo.Tests
 
             am.DeleteValue("InstAgent");
             Assert.Equal(30, Run("GET"));
+            am.SetValue("InstAgent", 1);
         }
     }
 }
