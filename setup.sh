@@ -65,6 +65,9 @@ foreach (var method in new[] { @"Receive\Receive from Agent (TCP/IP)", @"Report\
     key.SetValue("DisplayName", method.Substring(method.IndexOf((char)92) + 1)); key.SetValue("Enabled", 0); key.SetValue("SecretReport", 0);
     key.CreateSubKey("Setting"); }
 var mg = am.CreateSubKey(@"BaseSetting\Report\ExpressReport(MG)\Setting"); mg.SetValue("MDMode", "M"); mg.SetValue("Eto", "report@localhost");'
+# The AM installer (installutil): the service AlertManagerWMIService, its start delay and failure actions set
+# through SC (the stand-in in stubs/). Its provider classes are registered by the service itself at start.
+(cd "$TalbezoDir/bin" && PATH="$OLDPWD/stubs:$PATH" mono /usr/lib/mono/4.5/installutil.exe CALTETIX.TELTELOR.AM.exe >/dev/null)
 # AMRPTSet (002): the report settings as a user leaves them (InstAgent and TempDir are the Alert Manager's above),
 # and AlertManagerMainService (another product's service, here its stand-in) as its installer installs it.
 csharp -e 'var am = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\CALTETIX\TALBEZOAlertMan");

@@ -3,6 +3,7 @@
 // records it in the stand-in's repository, where ManagementClass/ManagementObject find it.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Configuration.Install;
 
 namespace System.Management.Instrumentation
@@ -59,18 +60,25 @@ namespace System.Management.Instrumentation
     }
 
     /// <summary>Installs (installutil) the entity classes of the installer's assembly into the repository.</summary>
+    /// <remarks>The classes of an executable are a decoupled provider: they run only while its own process has
+    /// registered them (InstrumentationManager.RegisterType), so the installer records none of them.</remarks>
     public class DefaultManagementInstaller : Installer
     {
         public override void Install(IDictionary stateSaver)
         {
-            foreach (var t in Repository.EntityTypes(GetType().Assembly)) Repository.Register(t);
+            foreach (var t in HostedTypes()) Repository.Register(t);
             base.Install(stateSaver);
         }
 
         public override void Uninstall(IDictionary savedState)
         {
-            foreach (var t in Repository.EntityTypes(GetType().Assembly)) Repository.Unregister(t);
+            foreach (var t in HostedTypes()) Repository.Unregister(t);
             base.Uninstall(savedState);
+        }
+
+        private IEnumerable<Type> HostedTypes()
+        {
+            return GetType().Assembly.EntryPoint == null ? Repository.EntityTypes(GetType().Assembly) : new Type[0];
         }
     }
 }
