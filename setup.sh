@@ -7,7 +7,7 @@ cd "$(dirname "$0")"
 mkdir -p "$TalbezoDir/log" "$MONO_REGISTRY_PATH" "${MONO_EVENTLOG_TYPE#local:}"
 rm -rf "$TalbezoDir/bin"
 cp -r build/bin "$TalbezoDir/bin"
-# GatewayAgent (another product, issue 7): its installer puts nm.exe (here the stand-in) in InstallAddress and
+# GatewayAgent (another product): its installer puts nm.exe (here the stand-in) in InstallAddress and
 # writes InstallAddress and its uninstall entry, whose DisplayVersion TALBEZO_GWASetting takes as its version.
 mkdir -p "$TalbezoDir/GatewayAgent" && cp stubs/GatewayAgent/nm.exe "$TalbezoDir/GatewayAgent/"
 csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\CALTETIX\GatewayAgent", "InstallAddress", Environment.GetEnvironmentVariable("TalbezoDir") + "/GatewayAgent/");'
