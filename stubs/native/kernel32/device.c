@@ -2,7 +2,8 @@
  * \\.\ESMTHERM, \\.\VOLTFAN and \\.\ESMWATER answer their IOCTL codes from sensor readings in the kernel's hwmon
  * layout (<dir>/hwmon<M>/temp<N>_input, in<N>_input/_max/_min, fan<N>_input/_min, leak<N>_alarm), where <dir> is
  * /sys/class/hwmon or the folder that the environment variable HWMON_DIR names. A sensor without its file is not
- * fitted (ERROR_NOT_SUPPORTED). Win32 error codes are handed back through errno (Mono's SetLastError). */
+ * fitted (ERROR_NOT_SUPPORTED). A device handle is a descriptor, closed by CloseHandle of kernel32/mapping.c. Win32
+ * error codes are handed back through errno (Mono's SetLastError). */
 #include <dirent.h>
 #include <errno.h>
 #include <fcntl.h>
@@ -14,7 +15,6 @@
 
 #define ERROR_INVALID_FUNCTION 1
 #define ERROR_FILE_NOT_FOUND 2
-#define ERROR_INVALID_HANDLE 6
 #define ERROR_GEN_FAILURE 31
 #define ERROR_NOT_SUPPORTED 50
 #define ERROR_INSUFFICIENT_BUFFER 122
@@ -36,20 +36,6 @@ void *CreateFileA(const char *name, unsigned access, unsigned share, void *secur
         return (void *)-1;
     }
     return (void *)(long)fd;
-}
-
-__attribute__((weak)) int CloseHandle(void *handle)
-{
-    if (close((int)(long)handle) != 0) {
-        errno = ERROR_INVALID_HANDLE;
-        return 0;
-    }
-    return 1;
-}
-
-__attribute__((weak)) int SetDllDirectoryA(const char *path)
-{
-    return 1;
 }
 
 /* Reads <dir>/hwmon<M>/<file> of the first chip that has it: 0 done, ERROR_NOT_SUPPORTED when none has it,

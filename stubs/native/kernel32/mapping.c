@@ -126,13 +126,13 @@ int CloseHandle(void *handle)
     return 1;
 }
 
-__attribute__((weak)) unsigned GetLastError(void)
+unsigned GetLastError(void)
 {
     return errno;
 }
 
 /* Nothing to change: Mono looks for native libraries beside the assemblies. */
-__attribute__((weak)) int SetDllDirectory(const char *path)
+int SetDllDirectory(const char *path)
 {
     return 1;
 }
