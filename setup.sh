@@ -45,6 +45,8 @@ csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\CALTE
 csharp -e 'System.Diagnostics.EventLog.CreateEventSource("TALBEZOMemoryUsage", "Application");'
 # The file-system provider's event source, made once here as the memory monitors' one.
 csharp -e 'if (!System.Diagnostics.EventLog.SourceExists("ESMFSService")) System.Diagnostics.EventLog.CreateEventSource("ESMFSService", "Application");'
+# The sensor provider's event source (the EventSource of 015's AlertTable.csv), made once here as the two above.
+csharp -e 'if (!System.Diagnostics.EventLog.SourceExists("TalbezoProviderWs")) System.Diagnostics.EventLog.CreateEventSource("TalbezoProviderWs", "Application");'
 # Alert Manager WMI service (003), as its installer writes them: the install flags, language and
 # versions, TempDir with the catalogue files (DATA\), NVBASE WorkDir with the ExpressReport(MG) and
 # report-table folders, the BaseSetting tree of both methods and the MS Teams report setting key.
