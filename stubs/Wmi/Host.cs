@@ -1,5 +1,6 @@
 // Stand-in for WMI's provider host process: WMI runs a provider in one host process and hands every client's
-// calls to it. Here the first live process that uses a provider assembly hosts it, and records its IPC channel under
+// calls to it. Here the process that registers a provider's classes (InstrumentationManager.RegisterType), else the
+// first live process that uses a provider assembly, hosts it, and records its IPC channel under
 // HKLM\SOFTWARE\WmiStandIn\Hosts; other processes hand their calls to that process (.NET remoting), instances
 // named by their key paths. The application domains of one process all run the provider themselves, and the Win32
 // classes of this stand-in are computed in the calling process.
@@ -46,26 +47,42 @@ namespace System.Management
                             host = null;
                         }
                     }
-                    if (host == null)
-                    {
-                        if (!serving)
-                        {
-                            serving = true;
-                            try
-                            {
-                                ChannelServices.RegisterChannel(new IpcChannel(channel), false);
-                                RemotingServices.Marshal(new Host(), "Host");
-                            }
-                            catch (Exception e) when (e.GetBaseException() is InvalidOperationException)
-                            {
-                                // Another application domain of this process serves the channel already.
-                            }
-                        }
-                        key.SetValue(name, channel);
-                    }
+                    if (host == null) Serve(key, name);
                     return hosts[name] = host;
                 }
             }
+        }
+
+        /// <summary>Makes this process the host of the assembly's provider (InstrumentationManager.RegisterType),
+        /// or, when it leaves, drops its record.</summary>
+        internal static void Register(Assembly assembly, bool hosting)
+        {
+            var name = assembly.GetName().Name;
+            lock (hosts)
+            using (var key = Registry.LocalMachine.CreateSubKey(HostsKey))
+            {
+                hosts.Remove(name);
+                if (hosting) Serve(key, name);
+                else if (key.GetValue(name) as string == channel) key.DeleteValue(name, false);
+            }
+        }
+
+        private static void Serve(RegistryKey key, string name)
+        {
+            if (!serving)
+            {
+                serving = true;
+                try
+                {
+                    ChannelServices.RegisterChannel(new IpcChannel(channel), false);
+                    RemotingServices.Marshal(new Host(), "Host");
+                }
+                catch (Exception e) when (e.GetBaseException() is InvalidOperationException)
+                {
+                    // Another application domain of this process serves the channel already.
+                }
+            }
+            key.SetValue(name, channel);
         }
 
         /// <summary>The result of a call made in the host, or the ManagementException it threw.</summary>

@@ -51,11 +51,13 @@ namespace System.Management.Instrumentation
             if (!Attribute.IsDefined(managementType, typeof(ManagementEntityAttribute), false))
                 throw new ArgumentException(managementType.FullName + " is not a management entity.");
             Repository.Register(managementType);
+            Host.Register(managementType.Assembly, true);
         }
 
         public static void UnregisterType(Type managementType)
         {
             Repository.Unregister(managementType);
+            Host.Register(managementType.Assembly, false);
         }
     }
 
