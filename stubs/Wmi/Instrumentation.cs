@@ -1,6 +1,7 @@
 // Stand-in for the WMI.NET provider extension (System.Management.Instrumentation): the attributes that
 // mark provider classes, InstrumentationManager and DefaultManagementInstaller. Registering a class
-// records it in the stand-in's repository, where ManagementClass/ManagementObject find it.
+// records it in the stand-in's repository, where ManagementClass/ManagementObject find it, and makes this
+// process the host of its provider (Host.cs).
 using System;
 using System.Collections;
 using System.Collections.Generic;
