@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Management;
@@ -401,26 +400,14 @@ namespace Talbezo.Tests
         [Fact]
         public void ServiceProcessRunsItsClassesForEveryClient()
         {
-            string Client(string code)
-            {
-                var script = Path.Combine(TestEnv.Root, "client.cs");
-                File.WriteAllText(script, "using System.Management;\n" + code);
-                var start = new ProcessStartInfo("csharp", "-r:Wmi.dll " + script) { WorkingDirectory = TestEnv.Bin, UseShellExecute = false, RedirectStandardOutput = true };
-                using (var process = Process.Start(start))
-                {
-                    var output = process.StandardOutput.ReadToEnd().Trim();
-                    process.WaitForExit();
-                    return output;
-                }
-            }
             Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\services\AMTestHost").SetValue("ImagePath", Path.Combine(TestEnv.Bin, "CALTETIX.TELTELOR.AM.exe"));
             var service = new ServiceController("AMTestHost");
             service.Start();
             service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
             try
             {
-                Assert.Equal("1 7", Client("print(new ManagementClass(\"TALBEZO_FromAgentTCPIP\").GetInstances().Count + \" \" + new ManagementClass(\"TALBEZO_ExpressMGEquip\").GetInstances().Count);"));
-                Assert.Equal("0 0 1", Client("var tcp = new ManagementObject(@\"" + Tcp.Replace("\"", "\"\"") + "\"); var list = new object[4];\n" +
+                Assert.Equal("1 7", TestEnv.Client("print(new ManagementClass(\"TALBEZO_FromAgentTCPIP\").GetInstances().Count + \" \" + new ManagementClass(\"TALBEZO_ExpressMGEquip\").GetInstances().Count);"));
+                Assert.Equal("0 0 1", TestEnv.Client("var tcp = new ManagementObject(@\"" + Tcp.Replace("\"", "\"\"") + "\"); var list = new object[4];\n" +
                     "print(tcp.InvokeMethod(\"setPropertyByName\", new object[] { \"UseNAT\", \"1\", null }) + \" \" + " +
                     "new ManagementObject(\"TALBEZO_ExpressMGEquip.equipKind=\\\"Additional CPU Boards\\\"\").InvokeMethod(\"getEquipList\", list) + \" \" + list[0]);"));
             }

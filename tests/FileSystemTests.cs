@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Management;
@@ -163,21 +162,8 @@ namespace Talbezo.Tests
             var (index, _, capacity, _) = FixedDisk();
             var dir = Path.Combine(TestEnv.Root, "restart");
             Directory.CreateDirectory(Path.Combine(dir, "log"));
-            string Client(string code)
-            {
-                var script = Path.Combine(dir, "client.cs");
-                File.WriteAllText(script, "using System.Management;\nSystem.Management.Instrumentation.InstrumentationManager.RegisterType(typeof(TALBEZO.AS.Provider.TALBEZOFileSystemProvider.TALBEZO_FileSystem));\n" + code);
-                var start = new ProcessStartInfo("csharp", "-r:Wmi.dll -r:TALBEZO_FileSystemProvider.dll " + script) { WorkingDirectory = TestEnv.Bin, UseShellExecute = false, RedirectStandardOutput = true };
-                start.EnvironmentVariables["TalbezoDir"] = dir;
-                start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "registry");
-                start.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(dir, "eventlog");
-                using (var process = Process.Start(start))
-                {
-                    var output = process.StandardOutput.ReadToEnd().Trim();
-                    process.WaitForExit();
-                    return output;
-                }
-            }
+            string Client(string code) => TestEnv.Client("System.Management.Instrumentation.InstrumentationManager.RegisterType(typeof(TALBEZO.AS.Provider.TALBEZOFileSystemProvider.TALBEZO_FileSystem));\n" + code,
+                "-r:TALBEZO_FileSystemProvider.dll ", dir);
 
             var threshold = capacity / 2;
             Assert.Equal("0", Client($"print(new ManagementClass(\"TALBEZO_FileSystem\").InvokeMethod(\"SetWarningThreshold\", new object[] {{ (ushort){index}, {threshold}u }}));"));

@@ -56,6 +56,27 @@ namespace Talbezo.Tests
             return Events().Skip(before).ToList();
         }
 
+        /// <summary>Runs a WMI client script with csharp in bin\ (another process), with the environment of this run or,
+        /// given a folder, that folder's own %TalbezoDir%, registry and event log; returns what the script printed.</summary>
+        public static string Client(string code, string references = "", string dir = null)
+        {
+            var script = Path.Combine(dir ?? Root, "client.cs");
+            File.WriteAllText(script, "using System.Management;\n" + code);
+            var start = new ProcessStartInfo("csharp", "-r:Wmi.dll " + references + script) { WorkingDirectory = Bin, UseShellExecute = false, RedirectStandardOutput = true };
+            if (dir != null)
+            {
+                start.EnvironmentVariables["TalbezoDir"] = dir;
+                start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "registry");
+                start.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(dir, "eventlog");
+            }
+            using (var process = Process.Start(start))
+            {
+                var output = process.StandardOutput.ReadToEnd().Trim();
+                process.WaitForExit();
+                return output;
+            }
+        }
+
         public static string Log(string name)
         {
             var path = Path.Combine(Root, "log", name);
