@@ -1,27 +1,30 @@
 // Stand-in for WMI's provider host process: WMI runs a provider in one host process and hands every client's
 // calls to it. Here the process that registers a provider's classes (InstrumentationManager.RegisterType), else the
-// first live process that uses a provider assembly, hosts it, and records its IPC channel under
-// HKLM\SOFTWARE\WmiStandIn\Hosts; other processes hand their calls to that process (.NET remoting), instances
-// named by their key paths. The application domains of one process all run the provider themselves, and the Win32
-// classes of this stand-in are computed in the calling process.
+// first live service process (run by mono-service) that uses a provider assembly, hosts it, and records its IPC
+// channel in the file WmiStandIn.Hosts/<assembly> beside Mono's registry, read and written under a file lock that
+// every process sees; other processes hand their calls to that process (.NET remoting), instances named by their key
+// paths, and a client that finds no live host runs the provider itself. The application domains of one process all
+// run the provider themselves, and the Win32 classes of this stand-in are computed in the calling process.
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Management.Instrumentation;
 using System.Reflection;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
-using Microsoft.Win32;
+using System.Threading;
 
 namespace System.Management
 {
     internal class Host : MarshalByRefObject
     {
-        private const string HostsKey = @"SOFTWARE\WmiStandIn\Hosts";
+        private static readonly string folder = Path.Combine(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") ?? "/etc/mono/registry", "WmiStandIn.Hosts");
         private static readonly string channel = "wmi-standin-" + Process.GetCurrentProcess().Id;
         private static readonly Dictionary<string, Host> hosts = new Dictionary<string, Host>();
+        private static readonly bool service = Path.GetFileName(Environment.GetCommandLineArgs()[0]) == "mono-service.exe";
         private static bool serving;
 
         /// <summary>The host of the assembly's provider classes, or null when it is this process.</summary>
@@ -32,10 +35,11 @@ namespace System.Management
             lock (hosts)
             {
                 if (hosts.TryGetValue(name, out var known)) return known;
-                using (var key = Registry.LocalMachine.CreateSubKey(HostsKey))
+                using (Lock())
                 {
                     Host host = null;
-                    if (key.GetValue(name) is string other && other != channel)
+                    var other = Recorded(name);
+                    if (other != null && other != channel)
                     {
                         try
                         {
@@ -47,7 +51,8 @@ namespace System.Management
                             host = null;
                         }
                     }
-                    if (host == null) Serve(key, name);
+                    if (host == null && other != channel && !service) return null;
+                    if (host == null) Serve(name);
                     return hosts[name] = host;
                 }
             }
@@ -59,15 +64,15 @@ namespace System.Management
         {
             var name = assembly.GetName().Name;
             lock (hosts)
-            using (var key = Registry.LocalMachine.CreateSubKey(HostsKey))
+            using (Lock())
             {
                 hosts.Remove(name);
-                if (hosting) Serve(key, name);
-                else if (key.GetValue(name) as string == channel) key.DeleteValue(name, false);
+                if (hosting) Serve(name);
+                else if (Recorded(name) == channel) File.Delete(Path.Combine(folder, name));
             }
         }
 
-        private static void Serve(RegistryKey key, string name)
+        private static void Serve(string name)
         {
             if (!serving)
             {
@@ -82,7 +87,32 @@ namespace System.Management
                     // Another application domain of this process serves the channel already.
                 }
             }
-            key.SetValue(name, channel);
+            File.WriteAllText(Path.Combine(folder, name), channel);
+        }
+
+        private static string Recorded(string name)
+        {
+            var record = Path.Combine(folder, name);
+            return File.Exists(record) ? File.ReadAllText(record) : null;
+        }
+
+        /// <summary>The lock on the records, seen by every process, held until it is disposed.</summary>
+        private static FileStream Lock()
+        {
+            Directory.CreateDirectory(folder);
+            var file = new FileStream(Path.Combine(folder, ".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            while (true)
+            {
+                try
+                {
+                    file.Lock(0, 1);
+                    return file;
+                }
+                catch (IOException)
+                {
+                    Thread.Sleep(50);
+                }
+            }
         }
 
         /// <summary>The result of a call made in the host, or the ManagementException it threw.</summary>
