@@ -149,7 +149,7 @@ namespace CALTETIX.TELTELOR.AM.AMRPTSet
 					}
 
 					//	settings of destination
-					DestinationManager dm = new DestinationManager(doc, "JAPAN");
+					DestinationManager dm = new DestinationManager(doc, m_strLang);
 					bRet = dm.ExportDestination(m_methodLst, amTag);
 					if (!bRet)
 					{
