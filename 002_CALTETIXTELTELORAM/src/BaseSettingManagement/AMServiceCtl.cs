@@ -192,13 +192,19 @@ namespace CALTETIX.TELTELOR.AM.BaseSettingManagement
             }
             finally
             {
-                // The finally block logs the final status on every path, including the failure
-                // path that returns false.
-                m_Service.Refresh();
+                // The finally block logs the final status on every path where it can be read,
+                // including the failure path that returns false.
+                try
+                {
+                    m_Service.Refresh();
 
-                Logger.log(Logger.LogLevel.REPORT_LEVEL_STANDARD, 
-                    typeof(AMService).ToString() + "#StartService:\t"
-                    + "The status of " + m_strServiceName + " is " + m_Service.Status);
+                    Logger.log(Logger.LogLevel.REPORT_LEVEL_STANDARD, 
+                        typeof(AMService).ToString() + "#StartService:\t"
+                        + "The status of " + m_strServiceName + " is " + m_Service.Status);
+                }
+                catch (InvalidOperationException)
+                {
+                }
             }
 
             return true;
@@ -236,11 +242,17 @@ namespace CALTETIX.TELTELOR.AM.BaseSettingManagement
             }
             finally
             {
-                m_Service.Refresh();
+                try
+                {
+                    m_Service.Refresh();
 
-                Logger.log(Logger.LogLevel.REPORT_LEVEL_STANDARD,
-                    typeof(AMService).ToString() + "#StopService:\t"
-                    + "The status of " + m_strServiceName + " is " + m_Service.Status);
+                    Logger.log(Logger.LogLevel.REPORT_LEVEL_STANDARD,
+                        typeof(AMService).ToString() + "#StopService:\t"
+                        + "The status of " + m_strServiceName + " is " + m_Service.Status);
+                }
+                catch (InvalidOperationException)
+                {
+                }
             }
 
             return true;
