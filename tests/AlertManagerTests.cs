@@ -281,6 +281,8 @@ namespace Talbezo.Tests
             var info = Call("TALBEZO_ExpressMGMethod", "getOpenInfo", "srv01", null, null, null, null);
             var values = ((string[])info[3]).Zip((string[])info[4], (n, v) => new { n, v }).ToDictionary(p => p.n.ToUpper(), p => p.v);
             Assert.Equal(new[] { "1", "1234567", "Example Ltd.", "" }, new[] { "KAISHAKBN", "ZIPNO", "TOKUINMN", "BUNMN" }.Select(n => values[n]));
+            Ok(Call("TALBEZO_ExpressMGMethod", "modifyOpenInfo", "srv01", 1u, new[] { "TOKUINMN" }, new[] { "A=B Ltd." }, null));
+            Assert.True(((string[])Call("TALBEZO_ExpressMGMethod", "getOpenInfo", "srv01", null, null, null, null)[4]).Contains("A=B Ltd."));
         }
 
         [Fact]

@@ -20,9 +20,9 @@ namespace CALTETIX.TELTELOR.AM.Common
         /// </summary>
         private static int VALUE_BUFFER_SIZE = 1024;
         /// <summary>
-        /// 32767 is the buffer size in characters handed to the section APIs, but the buffer is
-        /// allocated as that many bytes. With CharSet.Auto the wide API is used, so keep both sizes
-        /// in the same unit before changing either.
+        /// 32767 is the buffer size in characters handed to the section APIs, and the buffer is
+        /// allocated as that many characters of the system default size. With CharSet.Auto the wide
+        /// API is used, so keep both sizes in the same unit before changing either.
         /// </summary>
         private static uint MAX_BUFFER_SIZE = 32767;
         /// <summary>
@@ -155,9 +155,9 @@ namespace CALTETIX.TELTELOR.AM.Common
 
             try
             {
-                // Allocated in bytes, yet passed below as a character count, so the size given to
-                // the API must stay consistent with this allocation.
-                result = Marshal.AllocCoTaskMem((int)MAX_BUFFER_SIZE);
+                // Allocated as a character count times the character size, matching the count
+                // passed below, so the size given to the API stays consistent with this allocation.
+                result = Marshal.AllocCoTaskMem((int)MAX_BUFFER_SIZE * Marshal.SystemDefaultCharSize);
                 int valLength = GetPrivateProfileSection(section, result, MAX_BUFFER_SIZE, filePath);
                 // A return of 0 means an empty or missing section, which is still SC_OK with an
                 // empty array.
@@ -204,7 +204,7 @@ namespace CALTETIX.TELTELOR.AM.Common
 
             try
             {
-                result = Marshal.AllocCoTaskMem((int)MAX_BUFFER_SIZE);
+                result = Marshal.AllocCoTaskMem((int)MAX_BUFFER_SIZE * Marshal.SystemDefaultCharSize);
                 int valLength = GetPrivateProfileSection(section, result, MAX_BUFFER_SIZE, filePath);
                 if (valLength > 0)
                 {
@@ -240,7 +240,7 @@ namespace CALTETIX.TELTELOR.AM.Common
             sections = new string[0];
             try
             {
-                result = Marshal.AllocCoTaskMem((int)MAX_BUFFER_SIZE);
+                result = Marshal.AllocCoTaskMem((int)MAX_BUFFER_SIZE * Marshal.SystemDefaultCharSize);
                 int valLength = GetPrivateProfileSectionNames(result, MAX_BUFFER_SIZE, filePath);
                 if (valLength > 0)
                 {
@@ -300,8 +300,8 @@ namespace CALTETIX.TELTELOR.AM.Common
         /// <returns>SC_OK if success else SC_NG</returns>
         private static uint convertKeyValuePairsToArray(String[] keyValuePairs, out String[] keys, out String[] values)
         {
-            // Splitting on '=' keeps only the text before the second '='. For example, "k=a=b"
-            // gives the value "a", not "a=b".
+            // Splitting at the first '=' only keeps any later '=' in the value. For example, "k=a=b"
+            // gives the value "a=b".
             char[] sep = { '=' };
             Logger.log(Logger.LogLevel.REPORT_LEVEL_DEBUG, typeof(IniFileAccessor).ToString() + "#convertKeyValuePairsToArray Start...");
             if (keyValuePairs == null)
@@ -315,7 +315,7 @@ namespace CALTETIX.TELTELOR.AM.Common
             values = new String[size];
             for (int i = 0; i < size; i++)
             {
-                string[] temp = keyValuePairs[i].Split(sep);
+                string[] temp = keyValuePairs[i].Split(sep, 2);
                 // A line with no '=' becomes a key with an empty value, so keys and values stay
                 // index-aligned.
                 if (temp.Length == 1)
