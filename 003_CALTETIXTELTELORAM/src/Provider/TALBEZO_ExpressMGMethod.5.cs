@@ -751,8 +751,12 @@ namespace CALTETIX.TELTELOR.AM.Provider
             }
 
             // Slots up to the parsed count are emitted in index order. Slots that were never
-            // filled add null entries. A count above OPEN_PROP_OPTCDN_MAX throws here, and that
-            // throw is outside the try block.
+            // filled add null entries. A count above OPEN_PROP_OPTCDN_MAX makes the method return
+            // false.
+            if (opNameCnt > opNames.Length)
+            {
+                return false;
+            }
             for (int i = 0; i < opNameCnt; i++)
             {
                 nameList.AddLast(opNames[i]);
