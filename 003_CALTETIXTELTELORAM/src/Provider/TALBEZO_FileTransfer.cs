@@ -1,6 +1,7 @@
 using System;
 using System.Management.Instrumentation;
 using System.IO;
+using System.Threading;
 using CALTETIX.TELTELOR.AM.Common;
 
 
@@ -9,6 +10,8 @@ namespace CALTETIX.TELTELOR.AM.Provider
     [ManagementEntity]
     public class TALBEZO_FileTransfer
     {
+        private static readonly object uploadIdLock = new object();
+        private static String lastUploadId;
         /// <summary>
         /// getUploadId:%TelteLorAM% get uploadId for uploading file.
         /// </summary>
@@ -18,13 +21,23 @@ namespace CALTETIX.TELTELOR.AM.Provider
             Logger.log(Logger.LogLevel.REPORT_LEVEL_TRACE,
                     typeof(TALBEZO_FileTransfer).ToString() + "#getUploadId:\tAccessed Start...");
 
-            // The id comes from the local clock, so two requests that format to the same value
-            // share one upload folder.
+            // The id comes from the local clock; a request whose id formats to the same value as
+            // the previously issued one waits until the clock gives a new value.
             DateTime now= DateTime.Now;
 
             try
             {
-                uploadId = now.ToString(ExpMGConst.UPLOADID_FORMAT);
+                lock (uploadIdLock)
+                {
+                    uploadId = now.ToString(ExpMGConst.UPLOADID_FORMAT);
+                    while (uploadId == lastUploadId)
+                    {
+                        Thread.Sleep(0);
+                        now = DateTime.Now;
+                        uploadId = now.ToString(ExpMGConst.UPLOADID_FORMAT);
+                    }
+                    lastUploadId = uploadId;
+                }
             }catch(Exception e){
                 Logger.log(Logger.LogLevel.REPORT_LEVEL_ERROR,
                            e.GetType().ToString() + " Occurs:\t" + e.Message);
