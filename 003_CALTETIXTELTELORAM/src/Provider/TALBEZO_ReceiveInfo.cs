@@ -363,7 +363,7 @@ namespace CALTETIX.TELTELOR.AM.Provider
                     refTableInfo.szDisplayName = new char[128];
                     refTableInfo.szSubDisplayName = new char[128];
                     refTableInfo.dwSize = (uint)Marshal.SizeOf(refTableInfo);
-                    int ret = NvCRTCpy(true, argv.Length, argv, ref refTableInfo);
+                    int ret = NvCRTCpy(false, argv.Length, argv, ref refTableInfo);
                     // Only a positive result counts as registered, and a failure does not stop the
                     // remaining files.
                     if (ret <= 0)
@@ -485,7 +485,7 @@ namespace CALTETIX.TELTELOR.AM.Provider
                 refTableInfo.szDisplayName = new char[128];
                 refTableInfo.szSubDisplayName = new char[128];
                 refTableInfo.dwSize = (uint)Marshal.SizeOf(refTableInfo);
-                int ret = NvCRTCpy(true, argv.Length, argv, ref refTableInfo);
+                int ret = NvCRTCpy(false, argv.Length, argv, ref refTableInfo);
                 if (ret <= 0)
                 {
                     //失敗

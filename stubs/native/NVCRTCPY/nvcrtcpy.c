@@ -1,8 +1,9 @@
 /* Stand-in for NVCRTCPY.dll, which checks, registers and removes report-table (receive info) files.
  * A file here is plain text with the lines DisplayName=..., EquipName=... and Version=major.minor.rev.
- * argv[1] /CHECKONLY only checks the file (returns 0), /DEBUG registers it and /REMOVE removes it
- * (return 1) in the list NVCRTCPY.REG beside this library, one "EquipName<TAB>DisplayName<TAB>
- * Version" line a table. An unreadable or incomplete file returns -1. Paths may use backslashes. */
+ * With bTrial set, or argv[1] /CHECKONLY, it only checks the file (returns 0); else /DEBUG registers
+ * it and /REMOVE removes it (return 1) in the list NVCRTCPY.REG beside this library, one
+ * "EquipName<TAB>DisplayName<TAB>Version" line a table. An unreadable or incomplete file returns -1.
+ * Paths may use backslashes. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <stdio.h>
@@ -69,7 +70,7 @@ static int update_list(const REPORTTABLEINFO *info, int add)
 int NvCRTCpy(int bTrial, int argc, char **argv, REPORTTABLEINFO *info)
 {
     if (argc < 3 || !read_table(argv[argc - 1], info)) return -1;
-    if (strcasecmp(argv[1], "/CHECKONLY") == 0) return 0;
+    if (bTrial || strcasecmp(argv[1], "/CHECKONLY") == 0) return 0;
     if (strcasecmp(argv[1], "/DEBUG") == 0) return update_list(info, 1) ? 1 : -1;
     if (strcasecmp(argv[1], "/REMOVE") == 0) return update_list(info, 0) ? 1 : -1;
     return -1;
