@@ -20,6 +20,7 @@ namespace Talbezo.Tests
             if (Directory.Exists(Smbios)) Directory.Delete(Smbios, true);
             Environment.SetEnvironmentVariable("ESMSSWMI_ENTRIES", Smbios);
             File.Copy(Path.Combine(TestEnv.Bin, "libesmsswmi.so"), Esmsswmi, true);
+            TestEnv.NoteInEvents("TALBEZOFallbackEvent.xml");
             Give("4-0", 0x1A, 0x18, 0x43);                    // populated, disabled by the BIOS
             Give("4-1", 0x1A, 0x18, 0x41);                    // populated, enabled
             Give("17-0", 0x17, 6, 0x10, 0x11, 2, "DIMM 1", "BANK 1"); // error handle 0x0010

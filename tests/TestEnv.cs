@@ -38,6 +38,13 @@ namespace Talbezo.Tests
                 Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Root, "eventlog"));
         }
 
+        /// <summary>Puts an operator's comment at the top of each event of a shipped alert table, as an edited table has.</summary>
+        public static void NoteInEvents(string table)
+        {
+            var path = Path.Combine(Bin, table);
+            File.WriteAllText(path, File.ReadAllText(path).Replace("<Event>\n", "<Event><!-- note -->\n"));
+        }
+
         /// <summary>The event-log entries written so far: (source, event ID, insertion strings).</summary>
         public static List<(string Source, uint Id, string[] Values)> Events()
         {

@@ -109,17 +109,20 @@ namespace TALBEZO.AS.Service.LanneFenService.Fallback
             ev = null;
             Dictionary<string, string> dic = new Dictionary<string, string>();
 
-            // Every child must be an element, because a comment or text node here fails the cast
-            // to XmlElement.
-            foreach (XmlElement subElem in element.ChildNodes)
+            // Children that are not elements, such as comments or text nodes, are skipped.
+            foreach (XmlNode subNode in element.ChildNodes)
             {
+                XmlElement subElem = subNode as XmlElement;
+                if (subElem == null) { continue; }
                 // Content blocks in the other language fall through and are stored under the name
                 // "Content", which is never read.
                 if ((subElem.Name == "Content") &&
                     (subElem.GetAttribute("xml:lang") == useLang))
                 {
-                    foreach (XmlElement subElemContent in subElem.ChildNodes)
+                    foreach (XmlNode subContentNode in subElem.ChildNodes)
                     {
+                        XmlElement subElemContent = subContentNode as XmlElement;
+                        if (subElemContent == null) { continue; }
                         // Later elements with the same name overwrite earlier ones, including
                         // top-level fields.
                         dic[subElemContent.Name] = subElemContent.InnerXml.Trim();
