@@ -60,6 +60,11 @@ namespace TALBEZO.AS.Provider.TALBEZOFileSystemProvider
             {
                 TALBEZOStrgFsCommon.StrgFsCommon.TALBEZOStrgFsOutputDebugLog("--->>in <<---");
                 
+                if (!ReferenceEquals(fileSysInstance, this))
+                {
+                    return;
+                }
+
                 TALBEZOFileSysSharedMemoryGet(0x0007);
                 TALBEZOFileSysDatFileCreate(false);
                 TALBEZOFileSysSharedMemoryDestroy();
@@ -1468,6 +1473,7 @@ namespace TALBEZO.AS.Provider.TALBEZOFileSystemProvider
         private static void TALBEZOFileSysWatch()
         {
             bool dataSetFlg = false;
+            int sleepTime = 0;
 
             try
             {
@@ -1500,9 +1506,15 @@ namespace TALBEZO.AS.Provider.TALBEZOFileSystemProvider
                         }
                     }
 
-                    TALBEZOStrgFsCommon.StrgFsCommon.TALBEZOStrgFsOutputDebugLog("Thread.Sleep...start[" + (fileSysInstance.fileSystemConfig.MonitorCycle * 1000).ToString() + "]");
+                    TALBEZO_FileSystemCommon currentInstance = fileSysInstance;
+                    if (currentInstance != null)
+                    {
+                        sleepTime = currentInstance.fileSystemConfig.MonitorCycle * 1000;
+                    }
 
-                    Thread.Sleep(fileSysInstance.fileSystemConfig.MonitorCycle * 1000);
+                    TALBEZOStrgFsCommon.StrgFsCommon.TALBEZOStrgFsOutputDebugLog("Thread.Sleep...start[" + sleepTime.ToString() + "]");
+
+                    Thread.Sleep(sleepTime);
 
                     TALBEZOStrgFsCommon.StrgFsCommon.TALBEZOStrgFsOutputDebugLog("Thread.Sleep...end");
                 }
