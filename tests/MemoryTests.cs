@@ -21,6 +21,7 @@ namespace Talbezo.Tests
         public MemoryTests()
         {
             TestEnv.Init();
+            TestEnv.NoteInEvents("TALBEZOMemEvt.xml");
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\CALTETIX\TALBEZOAgent", "InstalledServiceMode", 1, RegistryValueKind.DWord);
             InstrumentationManager.RegisterType(typeof(TALBEZO_GeneralInformation));
             InstrumentationManager.RegisterType(typeof(TALBEZO_PhysicalMemory));

@@ -322,16 +322,26 @@ namespace TALBEZO.AS.Provider.Memory
 			key = null;
 			ev = null;
 			Dictionary<string, string> values = new Dictionary<string, string>();
-			// Each node is cast to XmlElement, so every child of Event must be an element.
-			foreach (System.Xml.XmlElement child in element.ChildNodes)
+			// Only element children of Event are read; other nodes such as comments are skipped.
+			foreach (System.Xml.XmlNode childNode in element.ChildNodes)
 			{
+				System.Xml.XmlElement child = childNode as System.Xml.XmlElement;
+				if (child == null)
+				{
+					continue;
+				}
 				// Content blocks in other languages are ignored. The matching block's children go
 				// into the same dictionary as the plain children, and a later name overwrites an
 				// earlier one.
 				if (child.Name == "Content" && child.GetAttribute("xml:lang") == useLang)
 				{
-					foreach (System.Xml.XmlElement content in child.ChildNodes)
+					foreach (System.Xml.XmlNode contentNode in child.ChildNodes)
 					{
+						System.Xml.XmlElement content = contentNode as System.Xml.XmlElement;
+						if (content == null)
+						{
+							continue;
+						}
 						// InnerXml keeps any markup inside the element as text; only surrounding
 						// whitespace is trimmed.
 						values[content.Name] = content.InnerXml.Trim();
