@@ -247,12 +247,12 @@ namespace TALBEZO.AS.Provider.ReportSetting
                 log.OutputLog(TraceLog.Trace, "Set LastSubscriptionTime. " + value.ToString(timeFormat, CultureInfo.InvariantCulture));
 
                 DateTimeOffset localTimeWithOffset = new DateTimeOffset(value);
-                log.OutputLog(TraceLog.Trace, "Get offset." + value.ToString(timeFormat, CultureInfo.InvariantCulture) + localTimeWithOffset.Offset.Hours.ToString(@"+00;-00", CultureInfo.InvariantCulture) + ":" + localTimeWithOffset.Offset.Minutes.ToString(@"00", CultureInfo.InvariantCulture));
+                log.OutputLog(TraceLog.Trace, "Get offset." + value.ToString(timeFormat, CultureInfo.InvariantCulture) + localTimeWithOffset.Offset.Hours.ToString(@"+00;-00", CultureInfo.InvariantCulture) + ":" + Math.Abs(localTimeWithOffset.Offset.Minutes).ToString(@"00", CultureInfo.InvariantCulture));
                 // The stored string is the local time in timeFormat plus the UTC offset as signed
                 // hours and minutes. For example, minTime at an offset of +9 hours is stored as
                 // "1900/01/01 00:00:00.000000+09:00". The getter parses this string back, so its
                 // format and the getter's parse must stay in step.
-                SetRegistry<string>("LastSubscriptionTime", value.ToString(timeFormat, CultureInfo.InvariantCulture) + localTimeWithOffset.Offset.Hours.ToString(@"+00;-00", CultureInfo.InvariantCulture) + ":" + localTimeWithOffset.Offset.Minutes.ToString(@"00", CultureInfo.InvariantCulture), RegistryValueKind.String);
+                SetRegistry<string>("LastSubscriptionTime", value.ToString(timeFormat, CultureInfo.InvariantCulture) + localTimeWithOffset.Offset.Hours.ToString(@"+00;-00", CultureInfo.InvariantCulture) + ":" + Math.Abs(localTimeWithOffset.Offset.Minutes).ToString(@"00", CultureInfo.InvariantCulture), RegistryValueKind.String);
             }
         }
 
