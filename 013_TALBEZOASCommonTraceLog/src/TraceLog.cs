@@ -463,13 +463,13 @@ namespace TALBEZO.AS.Common.TraceLog
             var output = string.Empty;
             foreach (var s in message)
             {
-                // The parts are joined with no separator and passed as the format string, so
-                // braces in the text make the entry fail and be dropped.
+                // The parts are joined with no separator; braces are escaped below so the text
+                // is written literally.
                 output += s;
             }
 
             // An empty argument array is passed because a null one would be rejected above.
-            return OutputLog(errorLevel, output, new object[0]);
+            return OutputLog(errorLevel, output.Replace("{", "{{").Replace("}", "}}"), new object[0]);
         }
     }
 }

@@ -89,7 +89,7 @@ namespace TALBEZO.AS.Provider.WS {
         /// <param name = "errorLevel"> Error level </ param>
         /// <param name = "message"> Log Message </ param>
         public void OutputLog(uint errorLevel, string message) {
-            traceLog.OutputLog((int)errorLevel, message);
+            traceLog.OutputLog((int)errorLevel, new[] { message });
 
         }
 

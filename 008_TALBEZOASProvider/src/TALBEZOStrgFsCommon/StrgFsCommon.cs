@@ -133,7 +133,7 @@ namespace TALBEZO.AS.Provider.TALBEZOStrgFsCommon
 				text += text2;
 			}
 			text += "\"";
-			traceLog.OutputLog(1, text);
+			traceLog.OutputLog(1, new[] { text });
 		}
 
 		public static void TALBEZOStrgFsOutputWarningLog(params string[] message)
@@ -149,7 +149,7 @@ namespace TALBEZO.AS.Provider.TALBEZOStrgFsCommon
 				text += text2;
 			}
 			text += "\"";
-			traceLog.OutputLog(2, text);
+			traceLog.OutputLog(2, new[] { text });
 		}
 
 		public static void TALBEZOStrgFsOutputInfoLog(params string[] message)
@@ -165,7 +165,7 @@ namespace TALBEZO.AS.Provider.TALBEZOStrgFsCommon
 				text += text2;
 			}
 			text += "\"";
-			traceLog.OutputLog(3, text);
+			traceLog.OutputLog(3, new[] { text });
 		}
 
 		public static void TALBEZOStrgFsOutputDebugLog(params string[] message)
