@@ -125,18 +125,15 @@ namespace TALBEZO.AS.Provider.WS
         }
 
         /// <summary>
-        /// The sensorID passed to the base is replaced below by the current list position, so IDs
-        /// become 0, 1, 2 in creation order and not the registry index.
+        /// The sensorID passed to the base is kept, so each instance carries its registry index.
         /// </summary>
         private TALBEZO_TemperatureSensor(string name, SensorType sensorType, DetailSensorType detailSensorType, bool isShutdown, uint ioControlCode, int sensorNumber, int sensorID)
             : base(name, sensorType, detailSensorType, isShutdown, ioControlCode, sensorNumber, sensorID)
         {
             log.OutputLog(TraceLog.LogLevel.DEBUG, name + "(" + sensorType.ToString() + ") is created");
-            // NumberOfInstance is read before this object is added to the list, so the first
-            // sensor gets 0, the second 1, and so on.
-            this.sensorID = NumberOfInstance;
-            // The monitoring flag is read with the position-based ID set just above, not with the
-            // registry sensorID.
+            // The registry index is kept as the sensor ID.
+            this.sensorID = sensorID;
+            // The monitoring flag is read with the registry sensorID set just above.
             isMonitoringEnable = registryUtil.ObtainMonitoringSetting(this.sensorID);
         }
 
@@ -284,7 +281,7 @@ namespace TALBEZO.AS.Provider.WS
             foreach (TALBEZO_TemperatureSensor temperatureSensor in temperatureSensorData)
             {
                 // Reads the setting with each sensor's stored sensorID, which for temperature
-                // sensors is its creation position.
+                // sensors is its registry index.
                 temperatureSensor.isMonitoringEnable = registryUtil.ObtainMonitoringSetting(temperatureSensor.sensorID);
             }
         }
