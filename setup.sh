@@ -45,9 +45,9 @@ csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\CALTE
 csharp -e 'System.Diagnostics.EventLog.CreateEventSource("TALBEZOMemoryUsage", "Application");'
 # The file-system provider's event source, made once here as the memory monitors' one.
 csharp -e 'if (!System.Diagnostics.EventLog.SourceExists("ESMFSService")) System.Diagnostics.EventLog.CreateEventSource("ESMFSService", "Application");'
-# The sensor provider's event source (the EventSource of 015's AlertTable.csv), made once here as the two above.
+# The sensor provider's event source (the EventSource of the WS provider's AlertTable.csv), made once here as the two above.
 csharp -e 'if (!System.Diagnostics.EventLog.SourceExists("TalbezoProviderWs")) System.Diagnostics.EventLog.CreateEventSource("TalbezoProviderWs", "Application");'
-# Alert Manager WMI service (003), as its installer writes them: the install flags, language and
+# Alert Manager WMI service, as its installer writes them: the install flags, language and
 # versions, TempDir with the catalogue files (DATA\), NVBASE WorkDir with the ExpressReport(MG) and
 # report-table folders, the BaseSetting tree of both methods and the MS Teams report setting key.
 mkdir -p "$TalbezoDir/am" "$TalbezoDir/nvbase/AMWORK/EXP" "$TalbezoDir/nvbase/AMWORK/ReportTable"
@@ -70,7 +70,7 @@ var mg = am.CreateSubKey(@"BaseSetting\Report\ExpressReport(MG)\Setting"); mg.Se
 # The AM installer (installutil): the service AlertManagerWMIService, its start delay and failure actions set
 # through SC (the stand-in in stubs/). Its provider classes are registered by the service itself at start.
 (cd "$TalbezoDir/bin" && PATH="$OLDPWD/stubs:$PATH" mono /usr/lib/mono/4.5/installutil.exe CALTETIX.TELTELOR.AM.exe >/dev/null)
-# AMRPTSet (002): the report settings as a user leaves them (InstAgent and TempDir are the Alert Manager's above),
+# AMRPTSet: the report settings as a user leaves them (InstAgent and TempDir are the Alert Manager's above),
 # and AlertManagerMainService (another product's service, here its stand-in) as its installer installs it.
 csharp -e 'var am = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\CALTETIX\TALBEZOAlertMan");
 am.CreateSubKey(@"BaseSetting\Report\Manager (SNMP)").SetValue("Enabled", 1);

@@ -1,5 +1,5 @@
 // Stand-in for AlertManagerMainService, the main service of the Alert Manager (another product): it does
-// nothing but run until it is stopped, so that AMRPTSet (002) can stop and start it through the service
+// nothing but run until it is stopped, so that AMRPTSet can stop and start it through the service
 // control manager.
 using System.ServiceProcess;
 
