@@ -41,7 +41,7 @@ public struct EXPMG_SETTING_DATA
     /// Defaults to SMTP_PORT_DEF (25) where the setting supplies no port.
     /// </summary>
     public uint dwSMTPPort;           //SMTPポート
-    public uint dwMailOption;         //issue applied #56557
+    public uint dwMailOption;
     public uint POPFlag;              //POP認証するかしないか
     public byte MDMode;               //1:MD5をサポートする 0:サポートしない
     [MarshalAs(UnmanagedType.ByValArray, SizeConst = 514)]
@@ -107,7 +107,6 @@ public struct EXPMG_SETTING_DATA
     [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
     public byte[] szModemCommand2;//モデム初期化文字列(2)
 
-    //+++req_#523101 +++
     public uint dwBaudRate;       //通信速度
     public uint dwByteSize;       //データビット
     public uint dwStopBits;       //ストップビット
@@ -122,36 +121,27 @@ public struct EXPMG_SETTING_DATA
     public bool bDtrDsr;
     public bool bRtsCts;
     public bool bXonXoff;
-    //---req_#523101 ---
 
-    //+++req_#510898 TELTELOR/AM側に途中で障害が発生した場合の監視レベル
+    // TELTELOR/AM側に途中で障害が発生した場合の監視レベル
     public uint dwAliveLevel;
-    //---req_#510898 
 
-    //+++req_#523102 +++
     // 送信テスト方法として「ダイアル接続」を行うか,「ダイアル接続」「Remote Access接続」を行うか
     public uint dwDialTestMode;
-    //---req_#523102 ---
 
-    //+++req_#523012 +++
     [MarshalAs(UnmanagedType.ByValArray, SizeConst = 513)]
     public byte[] szUrl1;   // Url1
     [MarshalAs(UnmanagedType.ByValArray, SizeConst = 513)]
     public byte[] szUrl2;   // Url2
-    //---req_#523012 ---
 
-    //+++req_#529071 +++
     [MarshalAs(UnmanagedType.ByValArray, SizeConst = 257)]
     public byte[] szProxy;          // プロキシサーバー
     public uint dwProxyPort;        // プロキシポート
     public uint dwHTTPProxy;        // プロキシポート指定
-    //--- req_#529071 ---
 
     //>SMIME対応
     public uint dwSmime;            // SMIME設定 
     //<SMIME対応
 
-    //+++req_#536383 +++
     [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
     public byte[] szProxyUserName;  // プロキシユーザ名
     [MarshalAs(UnmanagedType.ByValArray, SizeConst = 49)]
@@ -159,7 +149,6 @@ public struct EXPMG_SETTING_DATA
     public uint dwHTTPProxyAuth;    // プロキシ認証方式 
     [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
     public byte[] szIPAddr;         // OBコンポーネントに通知すべきローカルNICのIPアドレス
-    //---req_#536383 ---
 };
 
 /// <summary>
