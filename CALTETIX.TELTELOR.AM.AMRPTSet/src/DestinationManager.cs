@@ -46,7 +46,7 @@ namespace CALTETIX.TELTELOR.AM
 						return false;
 					}
 					
-					XmlElement elemDestination = (XmlElement)m_xmlDoc.CreateElement(AMConstVar.TAG_DESTINATION);
+					XmlElement elemDestination = m_xmlDoc.CreateElement(AMConstVar.TAG_DESTINATION);
 					elemParent.AppendChild(elemDestination);
 					
 					foreach (string reportID in reportIDs) {
@@ -95,7 +95,7 @@ namespace CALTETIX.TELTELOR.AM
 				XmlElement elemRepID = null;
 
 				try {
-					elemRepID = (XmlElement)m_xmlDoc.CreateElement(AMConstVar.TAG_REPORTID);
+					elemRepID = m_xmlDoc.CreateElement(AMConstVar.TAG_REPORTID);
 					elemRepID.SetAttribute(AMConstVar.ATTRIBUTE_NAME, dest.ReportID);
 					elemRepID.SetAttribute(AMConstVar.ATTRIBUTE_METHOD, dest.Method);
 					elemParent.AppendChild(elemRepID);
@@ -120,7 +120,7 @@ namespace CALTETIX.TELTELOR.AM
 				XmlElement elemAttr  = null;
 				
 				try {
-					elemRepID = (XmlElement)m_xmlDoc.CreateElement(AMConstVar.TAG_REPORTID);
+					elemRepID = m_xmlDoc.CreateElement(AMConstVar.TAG_REPORTID);
 					elemRepID.SetAttribute(AMConstVar.ATTRIBUTE_NAME,dest.ReportID);
 					elemRepID.SetAttribute(AMConstVar.ATTRIBUTE_METHOD,dest.Method);
 					// The report element is appended before the registry is read, so on failure it
@@ -136,7 +136,7 @@ namespace CALTETIX.TELTELOR.AM
 					// When the host is empty, no Attribute element is written; on import that
 					// means "no address given".
 					if(false == dest.IPorHost.Equals(string.Empty)) {
-						elemAttr = (XmlElement)m_xmlDoc.CreateElement(AMConstVar.TAG_ATTRIBUTE);
+						elemAttr = m_xmlDoc.CreateElement(AMConstVar.TAG_ATTRIBUTE);
 						elemAttr.SetAttribute(AMConstVar.ATTRIBUTE_IPORHOST, dest.IPorHost);
 						elemAttr.SetAttribute(AMConstVar.ATTRIBUTE_PORTNUMBER, dest.PortNumber.ToString());
 						elemRepID.AppendChild(elemAttr);

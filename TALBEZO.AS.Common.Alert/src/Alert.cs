@@ -210,7 +210,7 @@ namespace TALBEZO.AS.Common.Alert
             if (eventLogEnable)
             {
                 //イベントログ登録
-                EventLog eventLogIf = new EventLog((UInt32)EventID, EventSource, Dump, Values);
+                EventLog eventLogIf = new EventLog(EventID, EventSource, Dump, Values);
                 // A failed write leaves bit 2 (value 4) set and returns false. Example: 7 & 6 & 5
                 // = 4.
                 if (!eventLogIf.Report())

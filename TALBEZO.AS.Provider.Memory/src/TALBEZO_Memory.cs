@@ -346,7 +346,7 @@ namespace TALBEZO.AS.Provider.Memory
 
             try
             {
-                memoryMonitor.MonitorSetting.Shared.SampleInterval = (short)interval;
+                memoryMonitor.MonitorSetting.Shared.SampleInterval = interval;
                 //監視スレッドが動作中なら現在の待機状態を解除して、再度待機状態に入らせることによって、
                 //変更後の監視間隔で動作させる。
                 if (memoryMonitor.MonitorThreadRunning)

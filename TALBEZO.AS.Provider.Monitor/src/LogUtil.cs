@@ -28,7 +28,7 @@ namespace TALBEZO.AS.Provider.Monitor
                     {
                         logger = new Common.TraceLog.TraceLog(
                             config.FilePath,
-                            (int)config.LogLevel,
+                            config.LogLevel,
                             config.MaxLogSize,
                             config.Generation);
                     }

@@ -362,26 +362,26 @@ namespace TALBEZO.AS.Provider.Monitor
 
             if (DeviceType == Provider.Monitor.DeviceType.CPU)
             {
-                fatalDefault = (long)100;
-                fatalRecoverDefault = (long)97;
-                warningDefault = (long)95;
-                warningRecoverDefault = (long)92;
+                fatalDefault = 100;
+                fatalRecoverDefault = 97;
+                warningDefault = 95;
+                warningRecoverDefault = 92;
             }
             else
             {
                 if (Default != true)
                 {
-                    fatalDefault = (long)-1;
-                    fatalRecoverDefault = (long)-1;
-                    warningDefault = (long)-1;
-                    warningRecoverDefault = (long)-1;
+                    fatalDefault = -1;
+                    fatalRecoverDefault = -1;
+                    warningDefault = -1;
+                    warningRecoverDefault = -1;
                 }
                 else
                 {
-                    fatalDefault = (long)95;
-                    fatalRecoverDefault = (long)90;
-                    warningDefault = (long)85;
-                    warningRecoverDefault = (long)80;
+                    fatalDefault = 95;
+                    fatalRecoverDefault = 90;
+                    warningDefault = 85;
+                    warningRecoverDefault = 80;
                 }
             }
         }

@@ -11,19 +11,19 @@ namespace TALBEZO.AS.Provider.Monitor
         /// <summary>
         /// 状態インデックス：Fatal状態
         /// </summary>
-        const int fatal = (int)0;
+        const int fatal = 0;
         /// <summary>
         /// 状態インデックス：FetalRecover状態
         /// </summary>
-        const int fatalRecover = (int)1;
+        const int fatalRecover = 1;
         /// <summary>
         /// 状態インデックス：Warning状態
         /// </summary>
-        const int warning = (int)2;
+        const int warning = 2;
         /// <summary>
         /// 状態インデックス：WarningRecover状態
         /// </summary>
-        const int warningRecover = (int)3;
+        const int warningRecover = 3;
 
         /// <summary>
         /// 現在の状態を保持します。

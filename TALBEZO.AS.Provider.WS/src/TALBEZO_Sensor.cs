@@ -306,7 +306,7 @@ namespace TALBEZO.AS.Provider.WS
         public TALBEZO_Sensor(string name, SensorType sensorType, DetailSensorType detailSensorType, bool isShutdown,
             uint ioControlCode, int sensorNumber, int sensorID)
         {
-            ((IWin32ApiAccessor)Win32ApiAccessor.GetInstace()).InitDLLDirectory();
+            Win32ApiAccessor.GetInstace().InitDLLDirectory();
 
             // The constructor sets both statuses to Normal, not Unknown, so the first status
             // change is measured from Normal.

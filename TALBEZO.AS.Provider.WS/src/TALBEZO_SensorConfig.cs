@@ -165,7 +165,7 @@ namespace TALBEZO.AS.Provider.WS
         /// </summary> 
         static TALBEZO_SensorConfig()
         {
-            ((IWin32ApiAccessor)Win32ApiAccessor.GetInstace()).InitDLLDirectory();
+            Win32ApiAccessor.GetInstace().InitDLLDirectory();
 
             // The static constructor creates the singleton and loads both intervals from the
             // registry before GetAction can return it.
@@ -246,7 +246,7 @@ namespace TALBEZO.AS.Provider.WS
 
                 log.OutputLog((uint)TALBEZO_SensorConfig.LogLevel.INFO, "Success to start Monitoring thread");
             }
-            return (UInt32)TALBEZO_SensorConfig.WmiReturnCode.SUCCESS;
+            return TALBEZO_SensorConfig.WmiReturnCode.SUCCESS;
         }
 
         /// <summary>
@@ -303,7 +303,7 @@ namespace TALBEZO.AS.Provider.WS
             {
                 ReloadMonitoringSetting();
                 log.OutputLog((uint)TALBEZO_SensorConfig.LogLevel.INFO, "Success to update monitoring setting. [sensorID]:" + sensorID);
-                return (UInt32)TALBEZO_SensorConfig.WmiReturnCode.SUCCESS;
+                return TALBEZO_SensorConfig.WmiReturnCode.SUCCESS;
             }
 
             return UInt32.MaxValue;
@@ -329,7 +329,7 @@ namespace TALBEZO.AS.Provider.WS
                 // here on temperature or liquid leakage.
                 ReloadShutdownSetting();
                 log.OutputLog((uint)TALBEZO_SensorConfig.LogLevel.INFO, "Success to update shutdown setting. sensorID:" + sensorID);
-                return (UInt32)TALBEZO_SensorConfig.WmiReturnCode.SUCCESS;
+                return TALBEZO_SensorConfig.WmiReturnCode.SUCCESS;
             }
 
             return UInt32.MaxValue;
@@ -349,7 +349,7 @@ namespace TALBEZO.AS.Provider.WS
             if (registryUtil.SetInterval(newInterval, TALBEZO_Sensor.SensorType.Temperature))
             {
                 ObtainTemperatureSamplingTime();
-                return (UInt32)TALBEZO_SensorConfig.WmiReturnCode.SUCCESS;
+                return TALBEZO_SensorConfig.WmiReturnCode.SUCCESS;
             }
 
             return UInt32.MaxValue;
@@ -368,7 +368,7 @@ namespace TALBEZO.AS.Provider.WS
             if (registryUtil.SetInterval(newInterval, TALBEZO_Sensor.SensorType.Other))
             {
                 ObtainOtherSamplingTime();
-                return (UInt32)TALBEZO_SensorConfig.WmiReturnCode.SUCCESS;
+                return TALBEZO_SensorConfig.WmiReturnCode.SUCCESS;
             }
 
             return UInt32.MaxValue;

@@ -595,8 +595,8 @@ namespace TALBEZO.AS.Provider.WS
             {
                 RasValue rasValue = rasDriver.GetRasValues(handleFile, IoControlCode, sensorID);
                 // Same conversion as the reading, so both are compared in mV.
-                upperThresholdCritical = (int)((double)rasValue.Limit_high * multiplication + addition);
-                lowerThresholdCritical = (int)((double)rasValue.Limit_low * multiplication + addition);
+                upperThresholdCritical = (int)(rasValue.Limit_high * multiplication + addition);
+                lowerThresholdCritical = (int)(rasValue.Limit_low * multiplication + addition);
             }
             catch (SensorIsNotImplementedException)
             {

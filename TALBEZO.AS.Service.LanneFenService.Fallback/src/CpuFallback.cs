@@ -114,7 +114,7 @@ namespace TALBEZO.AS.Service.LanneFenService.Fallback
                         // The number is one-based, so index 0 is reported as "1".
                         values[0] = (i + 1).ToString(System.Globalization.CultureInfo.CurrentCulture);
                         // Cast to short so that the dump is always two bytes.
-                        dump = BitConverter.GetBytes((short)smbios4.GetStatus(i));
+                        dump = BitConverter.GetBytes(smbios4.GetStatus(i));
 
                         ReportEvent(alertObj, ALERT_TYPE, ESMKIND, dump, values);
                     }

@@ -141,7 +141,7 @@ namespace CALTETIX.TELTELOR.AM.Common
                 // OpenSubKey returns null for a missing key; the following GetValue then throws,
                 // and the method returns false with value still holding the default.
                 regKey = localKey.OpenSubKey(subKey);
-                value = (Object) regKey.GetValue(name,defaultValue);
+                value = regKey.GetValue(name,defaultValue);
 
             }
             catch (Exception ex) {

@@ -78,7 +78,7 @@ namespace CALTETIX.TELTELOR.AM.Common
 
             // The level comes from the amprv_L registry value. An unreadable or non-numeric value
             // falls back to STANDARD (1).
-            result = getRegData(REG_LOG, "amprv_L", (object)LogLevel.REPORT_LEVEL_STANDARD, out obj);
+            result = getRegData(REG_LOG, "amprv_L", LogLevel.REPORT_LEVEL_STANDARD, out obj);
             if (result) { result = uint.TryParse(obj.ToString(), out logLevel); }
             if (!result) { logLevel = (uint)LogLevel.REPORT_LEVEL_STANDARD; }
 

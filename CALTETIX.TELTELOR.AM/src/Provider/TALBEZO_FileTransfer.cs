@@ -44,7 +44,7 @@ namespace CALTETIX.TELTELOR.AM.Provider
                 Logger.log(Logger.LogLevel.REPORT_LEVEL_ERROR,e.StackTrace);
                 errorMessage=AMCommVar.ERR_INNER;
                 uploadId= string.Empty;
-				return (uint)Result.SC_NG;
+				return Result.SC_NG;
 			}
 			String path=AMCommFun.getUploadPath(uploadId);
 			// An existing folder is reused rather than treated as an error.
@@ -58,13 +58,13 @@ namespace CALTETIX.TELTELOR.AM.Provider
                       e.GetType().ToString() + " Occurs:\t" + e.Message);
                     Logger.log(Logger.LogLevel.REPORT_LEVEL_ERROR,e.StackTrace);
                     errorMessage=AMCommVar.ERROR_CREATING_DIR;
-                    return (uint)Result.SC_NG;
+                    return Result.SC_NG;
 				}
 			}
             errorMessage = Result.ERROR_SUCCESS;
             Logger.log(Logger.LogLevel.REPORT_LEVEL_TRACE,
                    typeof(TALBEZO_FileTransfer).ToString() + "#getUploadId:\tAccessed end...");
-            return (uint)Result.SC_OK;
+            return Result.SC_OK;
         }
         /// <summary>
         /// uploadFile:%TelteLorAM% upload file to AM Server.
@@ -93,7 +93,7 @@ namespace CALTETIX.TELTELOR.AM.Provider
                            AMCommVar.ERROR_INVALID_PARAMETER + "\tuploadId=" + uploadId +
                            "\tfileName=" + fileName + "\tcontentSize=" + contentSize);
                 errorMessage=AMCommVar.ERROR_INVALID_PARAMETER;
-                return (uint)Result.SC_NG ;
+                return Result.SC_NG ;
 			}
             String pathfile = AMCommFun.getUploadPath(uploadId)+ fileName; 		
             // File names that resolve outside the id's folder are rejected even after the
@@ -105,7 +105,7 @@ namespace CALTETIX.TELTELOR.AM.Provider
                            AMCommVar.ERROR_INVALID_PARAMETER + "\tuploadId=" + uploadId +
                            "\tfileName=" + fileName + "\tcontentSize=" + contentSize);
                 errorMessage=AMCommVar.ERROR_INVALID_PARAMETER;
-                return (uint)Result.SC_NG ;
+                return Result.SC_NG ;
             }
 			FileStream fs = null;
 			BinaryWriter bw = null;
@@ -123,7 +123,7 @@ namespace CALTETIX.TELTELOR.AM.Provider
                            e.GetType().ToString() + " Occurs:\t" + e.Message);
                 Logger.log(Logger.LogLevel.REPORT_LEVEL_ERROR,e.StackTrace);
                 errorMessage=AMCommVar.ERROR_WRITING_FILE;
-                ret = (uint)Result.SC_NG;
+                ret = Result.SC_NG;
 			} finally {
                 if (bw != null)
                 {

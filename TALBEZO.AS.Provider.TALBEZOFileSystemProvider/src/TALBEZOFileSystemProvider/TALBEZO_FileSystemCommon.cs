@@ -496,10 +496,10 @@ namespace TALBEZO.AS.Provider.TALBEZOFileSystemProvider
                     throw ex.GetBaseException();
                 }
 
-                fileSysInstance.fileSystemConfig.MonitorCycle = (ushort)(60);
-                fileSysInstance.fileSystemConfig.MonitorCycleDefault = (ushort)(60);
-                fileSysInstance.fileSystemConfig.MonitorCycleMax = (ushort)(3600);
-                fileSysInstance.fileSystemConfig.MonitorCycleMin = (ushort)(10);
+                fileSysInstance.fileSystemConfig.MonitorCycle = 60;
+                fileSysInstance.fileSystemConfig.MonitorCycleDefault = 60;
+                fileSysInstance.fileSystemConfig.MonitorCycleMax = 3600;
+                fileSysInstance.fileSystemConfig.MonitorCycleMin = 10;
 
                 TALBEZOStrgFsCommon.StrgFsCommon.TALBEZOStrgFsOutputDebugLog("<<---out--->>");
             }
