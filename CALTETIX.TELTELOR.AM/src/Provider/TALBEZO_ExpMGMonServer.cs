@@ -96,7 +96,7 @@ namespace CALTETIX.TELTELOR.AM.Provider
             StringBuilder sbIPAddress = new StringBuilder(16);
             StringBuilder sbUserSystemCode = new StringBuilder(256);
             // 4 matches the open status given to the empty placeholder below.
-            uint uiResult = 4;
+            uint uiResult = ExpMGConst.OPEN_STATUS_NOREAD;
             StringBuilder sbExpireDate = new StringBuilder(16);
 
             try
@@ -158,7 +158,7 @@ namespace CALTETIX.TELTELOR.AM.Provider
                 Logger.log(Logger.LogLevel.REPORT_LEVEL_TRACE,
                     typeof(TALBEZO_ExpMGMonServer).ToString() + "#getInstances:\t" +
                     "Nothing inside SM, so an empty instance will be generated to indicate this.");
-                yield return (new TALBEZO_ExpMGMonServer("", "", "", 4, ""));
+                yield return (new TALBEZO_ExpMGMonServer("", "", "", ExpMGConst.OPEN_STATUS_NOREAD, ""));
             }
 
             foreach (TALBEZO_ExpMGMonServer i_support in instanceList)

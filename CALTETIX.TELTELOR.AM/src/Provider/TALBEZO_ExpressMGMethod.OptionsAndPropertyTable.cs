@@ -232,7 +232,7 @@ namespace CALTETIX.TELTELOR.AM.Provider
 				// The default values set in this method, such as 25 for SMTP and 110 for POP, are
 				// applied through setDefValue. Entries without one rely on the ExpMGPropertyInfo
 				// defaults.
-				tmpInfo.setDefValue(25);
+				tmpInfo.setDefValue(CommonConst.SMTP_PORT_DEF);
 				propertyTable.Add(tmpKey, tmpInfo);
 
 				tmpKey = ExpMGConst.PROPERTY_ADDRESS.ToUpper();

@@ -397,12 +397,12 @@ namespace CALTETIX.TELTELOR.AM.Provider
                 // so property names are matched without regard to case.
                 strProName = "Server".ToUpper();
                 kind = RegistryValueKind.String;
-                ExpMGPropertyInfo server = new ExpMGPropertyInfo(strProName, kind, 256, true);
+                ExpMGPropertyInfo server = new ExpMGPropertyInfo(strProName, kind, CommonConst.PROPERTY_SERVER_MAX, true);
                 m_propertyTable.Add(strProName, server);
 
                 strProName = "Address".ToUpper();
                 kind = RegistryValueKind.String;
-                ExpMGPropertyInfo address = new ExpMGPropertyInfo(strProName, kind, 80, true);
+                ExpMGPropertyInfo address = new ExpMGPropertyInfo(strProName, kind, CommonConst.PROPERTY_ADDRESS_MAX, true);
                 m_propertyTable.Add(strProName, address);
 
                 strProName = "SMTPPort".ToUpper();
@@ -411,7 +411,7 @@ namespace CALTETIX.TELTELOR.AM.Provider
                 // checkPropertyValue and parsePropObjVal. DWord values rely on their own range
                 // checks instead.
                 ExpMGPropertyInfo port = new ExpMGPropertyInfo(strProName, kind, 0, true);
-                port.setDefValue(25);
+                port.setDefValue(CommonConst.SMTP_PORT_DEF);
                 m_propertyTable.Add(strProName, port);
 
                 strProName = "SMTPAuthFlag".ToUpper();
@@ -422,12 +422,12 @@ namespace CALTETIX.TELTELOR.AM.Provider
 
                 strProName = "SMTPAA".ToUpper();
                 kind = RegistryValueKind.Binary;
-                ExpMGPropertyInfo accountID = new ExpMGPropertyInfo(strProName, kind, 255, true);
+                ExpMGPropertyInfo accountID = new ExpMGPropertyInfo(strProName, kind, CommonConst.PROPERTY_SMTP_AA_MAX, true);
                 m_propertyTable.Add(strProName, accountID);
 
                 strProName = "SMTPAP".ToUpper();
                 kind = RegistryValueKind.Binary;
-                ExpMGPropertyInfo accountPasswd = new ExpMGPropertyInfo(strProName, kind, 255, true);
+                ExpMGPropertyInfo accountPasswd = new ExpMGPropertyInfo(strProName, kind, CommonConst.PROPERTY_SMTP_AP_MAX, true);
                 m_propertyTable.Add(strProName, accountPasswd);
 
                 strProName = "SMTPAuthMethod".ToUpper();

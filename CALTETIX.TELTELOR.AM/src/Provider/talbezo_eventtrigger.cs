@@ -241,8 +241,8 @@ namespace CALTETIX.TELTELOR.AM.Provider
 			//ユニークIDの長さチェック
 			try
 			{
-				if (255 < System.Text.Encoding.Default.GetByteCount(Source)
-					|| 8 != System.Text.Encoding.Default.GetByteCount(EventID))
+				if (CommonConst.KEY_SOURCENAME_MAX < System.Text.Encoding.Default.GetByteCount(Source)
+					|| CommonConst.KEY_EVENTID_LEN != System.Text.Encoding.Default.GetByteCount(EventID))
 				{
 					errorMessage = ErrorMessage.GetErrorMessage( "ERROR_INVALID_PROPERTY" );
 					strObject = "Source is too long or EventID's length is not 8.";
@@ -375,9 +375,9 @@ namespace CALTETIX.TELTELOR.AM.Provider
 				if ((null == Source) || (null == EventID)
 					|| (string.Empty == Source.Trim()) || (string.Empty == EventID.Trim())
 					//ユニークIDの長さをチェックする
-					|| 255 < System.Text.Encoding.Default.GetByteCount(Source)
+					|| CommonConst.KEY_SOURCENAME_MAX < System.Text.Encoding.Default.GetByteCount(Source)
 					//"*"でなかったらユニークIDの長さをチェック
-					|| (0 != string.Compare(EventID, "*", true) && (8 != System.Text.Encoding.Default.GetByteCount(EventID))))
+					|| (0 != string.Compare(EventID, "*", true) && (CommonConst.KEY_EVENTID_LEN != System.Text.Encoding.Default.GetByteCount(EventID))))
 				{
 					errorMessage = ErrorMessage.GetErrorMessage( "ERROR_INVALID_PROPERTY" );
 					goto _ERROR;
@@ -578,7 +578,7 @@ namespace CALTETIX.TELTELOR.AM.Provider
 				//どの情報がありますか
 				propertyName = "MailTo".ToUpper();
 				ExpMGPropertyInfo expMGPropertyInfo = new ExpMGPropertyInfo(propertyName, RegistryValueKind.String,
-					512, true);
+					CommonConst.PROPERTY_MAILTO_TOTAL_MAX, true);
 				
 				//レポートを加える
 				//対応するものの質問紙を通報する
@@ -587,7 +587,7 @@ namespace CALTETIX.TELTELOR.AM.Provider
 				//主題
 				propertyName = "MailSubject".ToUpper();
 				expMGPropertyInfo = new ExpMGPropertyInfo(propertyName, RegistryValueKind.String,
-					512, true);
+					CommonConst.PROPERTY_MAIL_SUBJECT_MAX, true);
 
 				//レポートを加える
 				//対応するものの質問紙を通報する
@@ -596,7 +596,7 @@ namespace CALTETIX.TELTELOR.AM.Provider
 				//Webhook URL
 				propertyName = "WebhookURL".ToUpper();
 				expMGPropertyInfo = new ExpMGPropertyInfo(propertyName, RegistryValueKind.String,
-					2083, true);
+					CommonConst.PROPERTY_WEBWOOK_URL_MAX, true);
 
 				//レポートを加える
 				//対応するものの質問紙を通報する
@@ -605,7 +605,7 @@ namespace CALTETIX.TELTELOR.AM.Provider
 				//Webhook title
 				propertyName = "TeamsTitle".ToUpper();
 				expMGPropertyInfo = new ExpMGPropertyInfo(propertyName, RegistryValueKind.String,
-					50, true);
+					CommonConst.PROPERTY_TEAMS_TITLE_MAX, true);
 
 				//レポートを加える
 				//対応するものの質問紙を通報する
