@@ -439,8 +439,7 @@ namespace TALBEZO.AS.Provider.GWA
         public ushort DelGroupID()
         {
             GwaTraceLog.OutputLog(TraceLog.Information, "start DelGroupID.");
-            ushort result = SettingCommand(delGroupIDCommand);
-            return result;
+            return SettingCommand(delGroupIDCommand);
         }
 
 
@@ -463,8 +462,7 @@ namespace TALBEZO.AS.Provider.GWA
                 GwaTraceLog.OutputLog(TraceLog.Information, "start AddParent. {0}", IP);
                 addCommand = string.Format(addParentCommandNoPort, setDoubleQuote(IP));
             }
-            ushort result = SettingCommand(addCommand);
-            return result;
+            return SettingCommand(addCommand);
         }
 
         /// <summary>
@@ -475,8 +473,7 @@ namespace TALBEZO.AS.Provider.GWA
         {
             GwaTraceLog.OutputLog(TraceLog.Information, "start DelParent. {0}", IP);
             string delCommand = string.Format(delParentCommand, setDoubleQuote(IP));
-            ushort result = SettingCommand(delCommand);
-            return result;
+            return SettingCommand(delCommand);
         }
 
         /// <summary>
@@ -487,8 +484,7 @@ namespace TALBEZO.AS.Provider.GWA
         {
             GwaTraceLog.OutputLog(TraceLog.Information, "start SetProxy. {0}", Proxy);
             string setCommand = string.Format(setProxyCommand, setDoubleQuote(Proxy));
-            ushort result = SettingCommand(setCommand);
-            return result;
+            return SettingCommand(setCommand);
         }
 
         /// <summary>
@@ -498,8 +494,7 @@ namespace TALBEZO.AS.Provider.GWA
         public ushort DelProxy()
         {
             GwaTraceLog.OutputLog(TraceLog.Information, "start delProxy.");
-            ushort result = SettingCommand(delProxyCommand);
-            return result;
+            return SettingCommand(delProxyCommand);
         }
 
         /// <summary>
@@ -510,8 +505,7 @@ namespace TALBEZO.AS.Provider.GWA
         {
             GwaTraceLog.OutputLog(TraceLog.Information, "start SetHost. {0}", host);
             string setCommand = string.Format(setHostCommand, setDoubleQuote(host));
-            ushort result = SettingCommand(setCommand);
-            return result;
+            return SettingCommand(setCommand);
         }
 
         /// <summary>
@@ -521,8 +515,7 @@ namespace TALBEZO.AS.Provider.GWA
         public ushort DelHost()
         {
             GwaTraceLog.OutputLog(TraceLog.Information, "start delHost.");
-            ushort result = SettingCommand(delHostCommand);
-            return result;
+            return SettingCommand(delHostCommand);
         }
 
         /// <summary>
@@ -543,8 +536,7 @@ namespace TALBEZO.AS.Provider.GWA
                 GwaTraceLog.OutputLog(TraceLog.Information, "start SetAwaitIP. {0}", IP);
                 setCommand = string.Format(setAwaitIPCommandNoPort, setDoubleQuote(IP));
             }
-            ushort result = SettingCommand(setCommand);
-            return result;
+            return SettingCommand(setCommand);
         }
 
         /// <summary>
@@ -554,8 +546,7 @@ namespace TALBEZO.AS.Provider.GWA
         public ushort DelAwaitIP()
         {
             GwaTraceLog.OutputLog(TraceLog.Information, "start delAwaitIP.");
-            ushort result = SettingCommand(delAwaitIPCommand);
-            return result;
+            return SettingCommand(delAwaitIPCommand);
         }
         #endregion
 

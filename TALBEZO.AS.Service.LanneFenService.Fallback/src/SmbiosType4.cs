@@ -133,11 +133,7 @@ namespace TALBEZO.AS.Service.LanneFenService.Fallback
         /// <returns></returns>
         public UInt16 GetSmbiosCount()
         {
-            UInt16 number = 0;
-
-
-            number = GetSmbiosCount(SmbiosType4.SMBIOS_MEMORY_DEVICE_TYPE);
-            return number;
+            return GetSmbiosCount(SmbiosType4.SMBIOS_MEMORY_DEVICE_TYPE);
         }
 
         /// <summary>

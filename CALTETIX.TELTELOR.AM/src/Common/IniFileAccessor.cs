@@ -92,7 +92,6 @@ namespace CALTETIX.TELTELOR.AM.Common
             Logger.log(Logger.LogLevel.REPORT_LEVEL_DEBUG, this.GetType().ToString() + "#getValue Start...");
             Logger.log(Logger.LogLevel.REPORT_LEVEL_DEBUG, this.GetType().ToString() + "#getValue: " + "section = " + section +
                     " key = " + key + " defaultValue = " + defaultValue);
-            uint result;
             // A null default is turned into an empty string, so value is never null on return.
             if (defaultValue == null)
             {
@@ -124,8 +123,7 @@ namespace CALTETIX.TELTELOR.AM.Common
             {
                 Logger.log(Logger.LogLevel.REPORT_LEVEL_ERROR, this.GetType().ToString() + "#getValue: error occored " + e.Message);
                 Logger.log(Logger.LogLevel.REPORT_LEVEL_ERROR, this.GetType().ToString() + " \t" + e.StackTrace);
-                result = Result.SC_NG;
-                return result;
+                return Result.SC_NG;
             }
             Logger.log(Logger.LogLevel.REPORT_LEVEL_DEBUG, this.GetType().ToString() + "#getValue: " + "value = " + value);
             Logger.log(Logger.LogLevel.REPORT_LEVEL_DEBUG, this.GetType().ToString() + "#getValue End.");

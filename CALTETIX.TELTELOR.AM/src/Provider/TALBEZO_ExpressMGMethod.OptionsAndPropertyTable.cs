@@ -106,8 +106,7 @@ namespace CALTETIX.TELTELOR.AM.Provider
 		{
 			bool deleteSuccessFlag = false;
 
-			String existFilePath = openFilePath + "\\" + ExpMGConst.CERT_FILE_NAME;
-			String deleteFilePath = existFilePath;
+			String deleteFilePath = openFilePath + "\\" + ExpMGConst.CERT_FILE_NAME;
 			if (System.IO.File.Exists(deleteFilePath))
 			{
 				// 存在した場合削除

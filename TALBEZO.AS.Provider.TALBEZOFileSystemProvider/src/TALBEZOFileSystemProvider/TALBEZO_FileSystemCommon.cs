@@ -170,9 +170,7 @@ namespace TALBEZO.AS.Provider.TALBEZOFileSystemProvider
                     // binaryFormatter.Deserialize
                     try
                     {
-                        object datfileObj = binaryFormatter.Deserialize(datfileFStream);
-
-                        fsDatfile byteFileData = (fsDatfile)datfileObj;
+                        fsDatfile byteFileData = (fsDatfile)binaryFormatter.Deserialize(datfileFStream);
                         fileSysInstance.fileSystemInstanceList = byteFileData.fsList;
                         fileSysInstance.fileSystemConfig = byteFileData.fsConfig;
                         fileSysInstance.fileSystemTotalNumber = byteFileData.fsTotNum;
