@@ -59,7 +59,7 @@ namespace TALBEZO.AS.Provider.Memory
 
 			// A Fatal value of -1 turns evaluation off. The state machine is not advanced, so its
 			// state is kept and no alert is sent.
-			if (threshold[0] == -1)
+			if (threshold[0] == (long)DefaultThreshold.MemoryNotDefaultAny)
 				return;
 			DeviceStatus retStatus;
 			Alert retAlert;

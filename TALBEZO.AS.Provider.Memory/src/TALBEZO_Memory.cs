@@ -138,7 +138,7 @@ namespace TALBEZO.AS.Provider.Memory
                 }
 
                 //レジストリの閾値がデフォルト値だったら計算後返却
-                if (upper[0] == -1)
+                if (upper[0] == (long)DefaultThreshold.MemoryNotDefaultAny)
                 {
                     MemoryTraceLog.OutputLog(MemType, TraceLog.Trace, "threshold.Fatal:-1");
                     MonitorThreshold thresholdDefault = memoryMonitor.MonitorSetting.ThresholdSet.UpperDefault;
@@ -338,7 +338,7 @@ namespace TALBEZO.AS.Provider.Memory
             MemoryTraceLog.MethodStart(MemType);
 
             // Zero and negative intervals are rejected. count is ignored.
-            if (interval <= 0 || interval > 32767)
+            if (interval <= 0 || interval > short.MaxValue)
             {
                 MemoryTraceLog.OutputLog(MemType, TraceLog.Error, "Argument is Invalid. interval:{0}", interval);
                 return 0xFFFFFFFF;

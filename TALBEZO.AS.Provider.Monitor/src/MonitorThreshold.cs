@@ -362,26 +362,26 @@ namespace TALBEZO.AS.Provider.Monitor
 
             if (DeviceType == Provider.Monitor.DeviceType.CPU)
             {
-                fatalDefault = 100;
-                fatalRecoverDefault = 97;
-                warningDefault = 95;
-                warningRecoverDefault = 92;
+                fatalDefault = (long)DefaultThreshold.CpuFatal;
+                fatalRecoverDefault = (long)DefaultThreshold.CpuFatalRecover;
+                warningDefault = (long)DefaultThreshold.CpuWarning;
+                warningRecoverDefault = (long)DefaultThreshold.CpuWarningRecover;
             }
             else
             {
                 if (Default != true)
                 {
-                    fatalDefault = -1;
-                    fatalRecoverDefault = -1;
-                    warningDefault = -1;
-                    warningRecoverDefault = -1;
+                    fatalDefault = (long)DefaultThreshold.MemoryNotDefaultAny;
+                    fatalRecoverDefault = (long)DefaultThreshold.MemoryNotDefaultAny;
+                    warningDefault = (long)DefaultThreshold.MemoryNotDefaultAny;
+                    warningRecoverDefault = (long)DefaultThreshold.MemoryNotDefaultAny;
                 }
                 else
                 {
-                    fatalDefault = 95;
-                    fatalRecoverDefault = 90;
-                    warningDefault = 85;
-                    warningRecoverDefault = 80;
+                    fatalDefault = (long)DefaultThreshold.MemoryDefaultFatal;
+                    fatalRecoverDefault = (long)DefaultThreshold.MemoryDefaultFatalRecover;
+                    warningDefault = (long)DefaultThreshold.MemoryDefaultWarning;
+                    warningRecoverDefault = (long)DefaultThreshold.MemoryDefaultWarningRecover;
                 }
             }
         }

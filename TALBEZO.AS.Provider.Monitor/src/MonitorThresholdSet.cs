@@ -45,7 +45,7 @@ namespace TALBEZO.AS.Provider.Monitor
             if (type == Provider.Monitor.DeviceType.CPU)
             {
                 int dword = 0;
-                RegistryAccess.GetDword(path, maxValueName, 100, out dword);
+                RegistryAccess.GetDword(path, maxValueName, (int)MonitorRange.CpuMax, out dword);
                 max = dword;
             }
             else
@@ -61,13 +61,13 @@ namespace TALBEZO.AS.Provider.Monitor
             if (type == Provider.Monitor.DeviceType.CPU)
             {
                 int dword = 0; 
-                RegistryAccess.GetDword(path, minValueName, 0, out dword);
+                RegistryAccess.GetDword(path, minValueName, (int)MonitorRange.CpuMin, out dword);
                 min = dword;
             }
             else
             {
                 long qword = 0;
-                RegistryAccess.GetQword(path, minValueName, 0, out qword);
+                RegistryAccess.GetQword(path, minValueName, (long)MonitorRange.MemoryMin, out qword);
                 min = qword;
             }
 
