@@ -446,7 +446,7 @@ namespace TALBEZO.AS.Provider.WS
 
         private static UInt32 QuitMonitoringThread()
         {
-            UInt32 result = 0;
+            UInt32 result = WmiReturnCode.SUCCESS;
             foreach (Thread thread in monitorningThread)
             {
                 // Interrupt wakes a thread blocked in Sleep or Join. A thread that is busy at that

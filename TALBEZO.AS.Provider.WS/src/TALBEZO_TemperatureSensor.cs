@@ -688,7 +688,7 @@ namespace TALBEZO.AS.Provider.WS
                 // DeviceName = name
                 alertValues[2] = Name;
                 // Threshold = GetAlertThreshold(alertInfo) + " C."
-                alertValues[3] = GetAlertThreshold(alertInfo[12]).ToString() + " C.";
+                alertValues[3] = GetAlertThreshold(alertInfo[(int)AlertSending.TableItem.ReturnedThreshold]).ToString() + " C.";
             }
             else
             {

@@ -527,7 +527,7 @@ namespace TALBEZO.AS.Provider.WS
         {
             // alertInfo[5] is the event ID, which picks the value layout below; index 12 is read
             // as well, so at least 13 entries are needed.
-            string eventID = alertInfo[5];
+            string eventID = alertInfo[(int)AlertSending.TableItem.EventID];
             object[] alertValues = new object[ALERT_VALUE_NUMBER];
 
             // Recover and warning events use the 7-slot layout with a sensor name; the error
@@ -554,7 +554,7 @@ namespace TALBEZO.AS.Provider.WS
                 // MonitoringValue = currentReading + " mV"
                 alertValues[5] = CurrentReading.ToString() + " mV";
                 // Threshold = GetAlertThreshold(alertInfo) + " mV"
-                alertValues[6] = GetAlertThreshold(alertInfo[12]).ToString() + " mV";
+                alertValues[6] = GetAlertThreshold(alertInfo[(int)AlertSending.TableItem.ReturnedThreshold]).ToString() + " mV";
             }
             else
             {
@@ -565,7 +565,7 @@ namespace TALBEZO.AS.Provider.WS
                 // MonitoringValue = currentReading + " mV"
                 alertValues[2] = CurrentReading.ToString() + " mV";
                 // Threshold = GetAlertThreshold(alertInfo) + " mV"
-                alertValues[3] = GetAlertThreshold(alertInfo[12]).ToString() + " mV";
+                alertValues[3] = GetAlertThreshold(alertInfo[(int)AlertSending.TableItem.ReturnedThreshold]).ToString() + " mV";
                 // SenserNumber = null
                 alertValues[4] = null;
                 // SensorName = null
