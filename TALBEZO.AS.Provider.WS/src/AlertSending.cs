@@ -130,7 +130,7 @@ namespace TALBEZO.AS.Provider.WS {
                 log.OutputLog(TraceLogWS.LEVEL_Error, e.Message + " Failure to alert sending.");
                 return;
             }
-            log.OutputLog(3u, "Success to alert sending. [AlertID]:0x" + Convert.ToString(alertID, 16));
+            log.OutputLog((uint)SoftWareInfomation.LogLevel.INFO, "Success to alert sending. [AlertID]:0x" + Convert.ToString(alertID, 16));
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace TALBEZO.AS.Provider.WS {
             // The start line is written only when the log file does not exist yet, so on a restart
             // with an existing file nothing is logged.
             if (!fileInfo.Exists) {
-                traceLog.OutputLog(3, SoftWareInfomation.NAME + " is started.");
+                traceLog.OutputLog(TraceLog.Information, SoftWareInfomation.NAME + " is started.");
             }
         }
 
@@ -76,7 +76,7 @@ namespace TALBEZO.AS.Provider.WS {
                 // allowed time further out.
                 logLimit.LastUpdate = myDateTime;
             } else {
-                errorLevel = 5;
+                errorLevel = LEVEL_Development;
             }
 
             OutputLog(errorLevel, message);

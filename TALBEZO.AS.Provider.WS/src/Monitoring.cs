@@ -39,7 +39,7 @@ namespace TALBEZO.AS.Provider.WS {
                  }
             }
             catch (ThreadInterruptedException) {
-                log.OutputLog(3, monitoringSensorType.ToString() + " monitorning stops");
+                log.OutputLog((uint)TALBEZO_SensorConfig.LogLevel.INFO, monitoringSensorType.ToString() + " monitorning stops");
             }
         }
 

@@ -30,7 +30,7 @@ namespace TALBEZO.AS.Provider.WS {
             try {
                 registryKey = Registry.LocalMachine.OpenSubKey(key, false);
                 if (registryKey == null) {
-                    log.OutputLog(3, "Target registry path is not exist : " + errorLog);
+                    log.OutputLog(Biz.TraceLog.LogLevel.NOTICE, "Target registry path is not exist : " + errorLog);
                     return null;
                 }
                 // Read out the string stored in Registry
@@ -38,7 +38,7 @@ namespace TALBEZO.AS.Provider.WS {
             }
             catch (Exception e) {
                 // Read-out failure
-                log.OutputLog(4, e.Message + " Faiuler to read registry data : " + errorLog);
+                log.OutputLog(TraceLogWS.LEVEL_Normal, e.Message + " Faiuler to read registry data : " + errorLog);
                 return null;
 
             }
@@ -58,7 +58,7 @@ namespace TALBEZO.AS.Provider.WS {
             try {
                 registryKey = Registry.LocalMachine.OpenSubKey(key, false);
                 if (registryKey == null) {
-                    log.OutputLog(3, "Target registry path is not exist : " + errorLog);
+                    log.OutputLog(Biz.TraceLog.LogLevel.NOTICE, "Target registry path is not exist : " + errorLog);
                     return TALBEZO_Sensor.UNKNOWN;
                 }
                 // This cast needs a REG_DWORD; a missing value or any other type throws and gives
@@ -67,7 +67,7 @@ namespace TALBEZO.AS.Provider.WS {
             }
             catch (Exception e) {
                 // Read-out failure
-                log.OutputLog(4, e.Message + " Target registry path is not exist : " + errorLog);
+                log.OutputLog(TraceLogWS.LEVEL_Normal, e.Message + " Target registry path is not exist : " + errorLog);
                 return TALBEZO_Sensor.UNKNOWN;
             }
             finally {
@@ -86,7 +86,7 @@ namespace TALBEZO.AS.Provider.WS {
             string keyPath = @"SYSTEM\CurrentControlSet\services\NECRAS\Sensors\Sensor" + sensorID.ToString().PadLeft(2, '0');
             int returnValue = ReadValueToInt(keyPath, "IoControlCode");
             if (returnValue == TALBEZO_Sensor.UNKNOWN) {
-                log.OutputLog(4, "ReturnValue is null [Key]:" + keyPath + " [ValueName]:IoControlCode");
+                log.OutputLog(TraceLogWS.LEVEL_Normal, "ReturnValue is null [Key]:" + keyPath + " [ValueName]:IoControlCode");
                 return TALBEZO_Sensor.UNKNOWN_IO_CONTROL_CODE;
             }
             return ConvertIntToUint(returnValue);
@@ -116,7 +116,7 @@ namespace TALBEZO.AS.Provider.WS {
                     // int.MinValue is taken as the read failure marker here, so a sensor with no
                     // DeviceType cannot have its monitoring setting changed.
                     if (ObtainSensorType(sensorID) == int.MinValue) {
-                        log.OutputLog(1, "SensorID:" + sensorID.ToString() + " cannot change monitoring setting status.");
+                        log.OutputLog(TraceLogWS.LEVEL_Error, "SensorID:" + sensorID.ToString() + " cannot change monitoring setting status.");
                         return false;
                     }
                     string keyPath = @"SOFTWARE\CALTETIX\TALBEZOAgent\WS\Sensor" + sensorID.ToString().PadLeft(2, '0');
@@ -125,7 +125,7 @@ namespace TALBEZO.AS.Provider.WS {
 
                 }
                 catch (Exception e) {
-                    log.OutputLog(1, e.Message + " Failure to monitoring setting update [SensorID]:" + sensorID.ToString());
+                    log.OutputLog(TraceLogWS.LEVEL_Error, e.Message + " Failure to monitoring setting update [SensorID]:" + sensorID.ToString());
                     return false;
                 }
             }
@@ -147,7 +147,7 @@ namespace TALBEZO.AS.Provider.WS {
                     if (sensorType != 2) {
                         if (sensorType != 1) {
                             WriteValue(keyPath, "Shutdown", Convert.ToInt32(false));
-                            log.OutputLog(3, "SensorID:" + sensorID.ToString() + " cannot change shutdown setting status.");
+                            log.OutputLog(Biz.TraceLog.LogLevel.NOTICE, "SensorID:" + sensorID.ToString() + " cannot change shutdown setting status.");
                             return false;
                         }
                     }
@@ -157,7 +157,7 @@ namespace TALBEZO.AS.Provider.WS {
                     return true;
                 }
                 catch (Exception e) {
-                    log.OutputLog(1, e.Message + " Failure to shutdown setting update [SensorID]:" + sensorID.ToString());
+                    log.OutputLog(TraceLogWS.LEVEL_Error, e.Message + " Failure to shutdown setting update [SensorID]:" + sensorID.ToString());
                     return false;
                 }
             }
@@ -175,7 +175,7 @@ namespace TALBEZO.AS.Provider.WS {
                 return Convert.ToBoolean(ReadValueToInt(keyPath, "Monitoring"));
             }
             catch (Exception e) {
-                log.OutputLog(1, e.Message + " Failue to get monitoring setting [sensorID]:" + sensorID.ToString());
+                log.OutputLog(TraceLogWS.LEVEL_Error, e.Message + " Failue to get monitoring setting [sensorID]:" + sensorID.ToString());
                 return true;
             }
         }
@@ -231,7 +231,7 @@ namespace TALBEZO.AS.Provider.WS {
             }
             catch (Exception e) {
 
-                log.OutputLog(1, e.Message + " Failue to init of monitoring setting registry [SensorID]:" + sensorID.ToString());
+                log.OutputLog(TraceLogWS.LEVEL_Error, e.Message + " Failue to init of monitoring setting registry [SensorID]:" + sensorID.ToString());
             }
         }
 
@@ -271,7 +271,7 @@ namespace TALBEZO.AS.Provider.WS {
             }
             catch (Exception e) {
 
-                log.OutputLog(1, e.Message + " Failue to init of shutdown setting registry [SensorID]:" + sensorID.ToString());
+                log.OutputLog(TraceLogWS.LEVEL_Error, e.Message + " Failue to init of shutdown setting registry [SensorID]:" + sensorID.ToString());
             }
         }
 
@@ -284,12 +284,12 @@ namespace TALBEZO.AS.Provider.WS {
             // Missing key or value is logged and skipped without an exception, so callers still
             // report success.
             if (key == null || value == null) {
-                log.OutputLog(1, "Failure to write registry value due to argument is null");
+                log.OutputLog(TraceLogWS.LEVEL_Error, "Failure to write registry value due to argument is null");
                 return;
             }
 
             if (valueName == null) {
-                log.OutputLog(5, "The write registry value name is NULL");
+                log.OutputLog(TraceLogWS.LEVEL_Development, "The write registry value name is NULL");
             }
             try {
                 // CreateSubKey opens the key, or creates it if missing, and opens it writable.
@@ -298,7 +298,7 @@ namespace TALBEZO.AS.Provider.WS {
 
             }
             catch (Exception e) {
-                log.OutputLog(1, e.Message);
+                log.OutputLog(TraceLogWS.LEVEL_Error, e.Message);
                 // Rethrown after logging so the public setters can return false.
                 throw e;
             }
@@ -323,7 +323,7 @@ namespace TALBEZO.AS.Provider.WS {
             }
             catch (Exception e) {
                 // Read-out failure
-                log.OutputLog(1, e.Message + " Registry access error [Key]:" + registryPath);
+                log.OutputLog(TraceLogWS.LEVEL_Error, e.Message + " Registry access error [Key]:" + registryPath);
                 return false;
             }
             finally {
@@ -345,14 +345,14 @@ namespace TALBEZO.AS.Provider.WS {
                 // the result is false.
                 if (registryKey.GetValue(value) == null) {
                     // Read-out failure
-                    log.OutputLog(3, "The registry is nothing" + errorLog);
+                    log.OutputLog(Biz.TraceLog.LogLevel.NOTICE, "The registry is nothing" + errorLog);
                     return false;
                 }
                 return true;
             }
             catch (Exception e) {
                 // Read-out failure
-                log.OutputLog(3, e.Message + " The registry is nothing" + errorLog);
+                log.OutputLog(Biz.TraceLog.LogLevel.NOTICE, e.Message + " The registry is nothing" + errorLog);
                 return false;
             }
             finally {
@@ -383,7 +383,7 @@ namespace TALBEZO.AS.Provider.WS {
             int value = ReadValueToInt(keyPath, "Tuning");
             if (value == TALBEZO_Sensor.UNKNOWN) {
                 //Error handling – Convert failure
-                log.OutputLog(5, "Failure to get Tuning value");
+                log.OutputLog(TraceLogWS.LEVEL_Development, "Failure to get Tuning value");
                 // A missing Tuning value becomes 0; a stored value equal to UNKNOWN is also
                 // treated as missing.
                 return 0;
@@ -401,7 +401,7 @@ namespace TALBEZO.AS.Provider.WS {
             try {
                 string value = ReadValueToString(keyPath, "Addition");
                 if (value == null) {
-                    log.OutputLog(5, "Failure to get Addition");
+                    log.OutputLog(TraceLogWS.LEVEL_Development, "Failure to get Addition");
                     return 0d;
                 }
                 else {
@@ -411,7 +411,7 @@ namespace TALBEZO.AS.Provider.WS {
             }
             catch (Exception e) {
                 //Failure
-                log.OutputLog(5, e.Message + " Failure to get Addition");
+                log.OutputLog(TraceLogWS.LEVEL_Development, e.Message + " Failure to get Addition");
                 return 0d;
             }
         }
@@ -429,14 +429,14 @@ namespace TALBEZO.AS.Provider.WS {
 
                 //registry acquisition failure          
                 if (value == null) {
-                    log.OutputLog(5, "Failure to get Multiplication");
+                    log.OutputLog(TraceLogWS.LEVEL_Development, "Failure to get Multiplication");
                     return 0d;
                 }
                 return double.Parse(value);
             }
             catch (Exception e) {
                 //Failure to read value
-                log.OutputLog(5, e.Message + " Failure to get Multiplication");
+                log.OutputLog(TraceLogWS.LEVEL_Development, e.Message + " Failure to get Multiplication");
                 return 0d;
             }
         }
@@ -460,7 +460,7 @@ namespace TALBEZO.AS.Provider.WS {
 
                 string value = ReadValueToString(keyPath, "NominalLevel");
                 if (value == null) {
-                    log.OutputLog(5, "Failure to get Nominal Level");
+                    log.OutputLog(TraceLogWS.LEVEL_Development, "Failure to get Nominal Level");
                     return 0;
                 }
                 //success
@@ -468,7 +468,7 @@ namespace TALBEZO.AS.Provider.WS {
             }
 
             catch (Exception e) {
-                log.OutputLog(5, e.Message + " Failure to get Nominal Level");
+                log.OutputLog(TraceLogWS.LEVEL_Development, e.Message + " Failure to get Nominal Level");
                 return 0;
             }
         }
@@ -480,7 +480,7 @@ namespace TALBEZO.AS.Provider.WS {
         public int ObtainWaitTime() {
             int returnValue = ReadValueToInt(@"SYSTEM\CurrentControlSet\services\NECRAS\Sensors", "SleepTime");
             if (returnValue == TALBEZO_Sensor.UNKNOWN) {
-                log.OutputLog(5, "Failure to get wait time");
+                log.OutputLog(TraceLogWS.LEVEL_Development, "Failure to get wait time");
                 return TALBEZO_Sensor.DEFAULT_WAIT_TIME;
             }
 
@@ -511,7 +511,7 @@ namespace TALBEZO.AS.Provider.WS {
 
             //When the acquired value is outside the valid range
             if (sensorInterval > 3600 || sensorInterval < 1) {
-                log.OutputLog(3, "Default sampling time is set  " + sensorType.ToString() + " sensor.");
+                log.OutputLog(Biz.TraceLog.LogLevel.NOTICE, "Default sampling time is set  " + sensorType.ToString() + " sensor.");
                 return TALBEZO_Sensor.DEFAULT_SAMPLING_TIME;
 
             }
@@ -526,7 +526,7 @@ namespace TALBEZO.AS.Provider.WS {
 
             //Error handling of invalid value
             if (newInterval > 3600 || newInterval <= 0) {
-                log.OutputLog(3, "Invalid sampling time is designated. [Target]:" + sensorType.ToString() + " [Value]:" + newInterval.ToString() + "sec");
+                log.OutputLog(Biz.TraceLog.LogLevel.NOTICE, "Invalid sampling time is designated. [Target]:" + sensorType.ToString() + " [Value]:" + newInterval.ToString() + "sec");
                 return false;
             }
 
@@ -544,11 +544,11 @@ namespace TALBEZO.AS.Provider.WS {
                 // Stored as int so SetValue writes a REG_DWORD that ReadValueToInt can cast back.
                 registryUtil.WriteValue(keyPath, keyValue, (int)newInterval);
 
-                log.OutputLog(3, "Success to update sampling time. [Target]:" + sensorType.ToString() + " [Value]:" + newInterval.ToString() + "sec");
+                log.OutputLog(Biz.TraceLog.LogLevel.NOTICE, "Success to update sampling time. [Target]:" + sensorType.ToString() + " [Value]:" + newInterval.ToString() + "sec");
                 return true;
             }
             catch (Exception e) {
-                log.OutputLog(1, e.Message + " Failure to update sampling time. [Target]:" + sensorType.ToString());
+                log.OutputLog(TraceLogWS.LEVEL_Error, e.Message + " Failure to update sampling time. [Target]:" + sensorType.ToString());
                 return false;
 
             }
@@ -636,7 +636,7 @@ namespace TALBEZO.AS.Provider.WS {
                 return !Convert.ToBoolean(ReadValueToInt(keyPath, "Shutdown"));
             }
             catch (Exception e) {
-                log.OutputLog(1, e.Message + " Failue to get shutdown setting [sensorID]:" + sensorID.ToString());
+                log.OutputLog(TraceLogWS.LEVEL_Error, e.Message + " Failue to get shutdown setting [sensorID]:" + sensorID.ToString());
                 return true;
             }
         }

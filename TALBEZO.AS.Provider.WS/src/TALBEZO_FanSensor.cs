@@ -107,7 +107,7 @@ namespace TALBEZO.AS.Provider.WS {
 
         ~TALBEZO_FanSensor() {
             if (TALBEZO_SensorConfig.IsMonitoring()) {
-                log.OutputLog(3u, "Destructor of " + this.Name + " is called");
+                log.OutputLog(Biz.TraceLog.LogLevel.NOTICE, "Destructor of " + this.Name + " is called");
             }else {
                 log.OutputLog(TraceLogWS.LEVEL_Normal, "Destructor of " + this.Name + " is called");
             }
@@ -220,7 +220,7 @@ namespace TALBEZO.AS.Provider.WS {
                     // visited.
                     for (int i = FanSensorData.Count - 1; i >= 0; i--) {
                         if (!FanSensorData[i].IsImplemented) {
-                            log.OutputLog(3u, "SensorID:" + FanSensorData[i].sensorID.ToString() + " is removed from Monitoring target.");
+                            log.OutputLog(Biz.TraceLog.LogLevel.NOTICE, "SensorID:" + FanSensorData[i].sensorID.ToString() + " is removed from Monitoring target.");
                             FanSensorData.Remove(FanSensorData[i]);
                         }
                     }

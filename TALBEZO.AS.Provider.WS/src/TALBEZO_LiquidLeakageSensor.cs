@@ -75,7 +75,7 @@ namespace TALBEZO.AS.Provider.WS {
 
         ~TALBEZO_LiquidLeakageSensor() {
             if (TALBEZO_SensorConfig.IsMonitoring()) {
-                log.OutputLog(3u, "Destructor of " + this.Name + " is called");
+                log.OutputLog(Biz.TraceLog.LogLevel.NOTICE, "Destructor of " + this.Name + " is called");
             }else {
                 log.OutputLog(TraceLogWS.LEVEL_Normal, "Destructor of " + this.Name + " is called");
             }
@@ -191,7 +191,7 @@ namespace TALBEZO.AS.Provider.WS {
                     // visited.
                     for (int i = LiquidLeakageSensorData.Count - 1; i >= 0; i--) {
                         if (!LiquidLeakageSensorData[i].IsImplemented) {
-                            log.OutputLog(3u, "SensorID:" + liquidLeakageSensorData[i].sensorID.ToString() + " is removed from Monitoring target.");
+                            log.OutputLog(Biz.TraceLog.LogLevel.NOTICE, "SensorID:" + liquidLeakageSensorData[i].sensorID.ToString() + " is removed from Monitoring target.");
                             LiquidLeakageSensorData.Remove(liquidLeakageSensorData[i]);
                         }
                     }

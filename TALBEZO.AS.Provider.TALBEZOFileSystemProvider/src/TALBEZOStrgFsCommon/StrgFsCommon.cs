@@ -133,7 +133,7 @@ namespace TALBEZO.AS.Provider.TALBEZOStrgFsCommon
 				text += text2;
 			}
 			text += "\"";
-			traceLog.OutputLog(1, new[] { text });
+			traceLog.OutputLog(TraceLog.Error, new[] { text });
 		}
 
 		public static void TALBEZOStrgFsOutputWarningLog(params string[] message)
@@ -149,7 +149,7 @@ namespace TALBEZO.AS.Provider.TALBEZOStrgFsCommon
 				text += text2;
 			}
 			text += "\"";
-			traceLog.OutputLog(2, new[] { text });
+			traceLog.OutputLog(TraceLog.Warning, new[] { text });
 		}
 
 		public static void TALBEZOStrgFsOutputInfoLog(params string[] message)
@@ -165,17 +165,17 @@ namespace TALBEZO.AS.Provider.TALBEZOStrgFsCommon
 				text += text2;
 			}
 			text += "\"";
-			traceLog.OutputLog(3, new[] { text });
+			traceLog.OutputLog(TraceLog.Information, new[] { text });
 		}
 
 		public static void TALBEZOStrgFsOutputDebugLog(params string[] message)
 		{
-			traceLog?.OutputLog(4, message);
+			traceLog?.OutputLog(TraceLog.Debug, message);
 		}
 
 		public static void TALBEZOStrgFsOutputTraceLog(params string[] message)
 		{
-			traceLog?.OutputLog(5, message);
+			traceLog?.OutputLog(TraceLog.Trace, message);
 		}
 
 		public static bool TALBEZOStrgFsGetServiceMode()
