@@ -94,7 +94,7 @@ namespace TALBEZO.AS.Common.Alert
             {
                 // Defaults are level 3, a size limit of 500 * 1024 = 512000 bytes and 2
                 // generations, written to Alert.log under %TalbezoDir%.
-                log = new TraceLog.TraceLog("%TalbezoDir%\\log\\Alert.log", 3, 500 * 1024, 2);
+                log = new TraceLog.TraceLog("%TalbezoDir%\\log\\Alert.log", TraceLog.TraceLog.Information, 500 * 1024, 2);
             }
             else
             {
@@ -106,7 +106,7 @@ namespace TALBEZO.AS.Common.Alert
                 {
                     // A config that loaded but is not valid gets the same defaults as one that
                     // failed to load.
-                    log = new TraceLog.TraceLog("%TalbezoDir%\\log\\Alert.log", 3, 500 * 1024, 2);
+                    log = new TraceLog.TraceLog("%TalbezoDir%\\log\\Alert.log", TraceLog.TraceLog.Information, 500 * 1024, 2);
                 }
             }
 
@@ -158,7 +158,7 @@ namespace TALBEZO.AS.Common.Alert
 
             if (logConfig == null)
             {
-                log = new TraceLog.TraceLog("%TalbezoDir%\\log\\Alert.log", 3, 500 * 1024, 2);
+                log = new TraceLog.TraceLog("%TalbezoDir%\\log\\Alert.log", TraceLog.TraceLog.Information, 500 * 1024, 2);
             }
             else
             {
@@ -168,7 +168,7 @@ namespace TALBEZO.AS.Common.Alert
                 }
                 else
                 {
-                    log = new TraceLog.TraceLog("%TalbezoDir%\\log\\Alert.log", 3, 500 * 1024, 2);
+                    log = new TraceLog.TraceLog("%TalbezoDir%\\log\\Alert.log", TraceLog.TraceLog.Information, 500 * 1024, 2);
                 }
             }
 

@@ -54,7 +54,7 @@ namespace TALBEZO.AS.Common.Alert
 
             if (logConfig == null)
             {
-                log = new TraceLog.TraceLog("%TalbezoDir%\\log\\AlertEventLog.log", 3, 500 * 1024, 2);
+                log = new TraceLog.TraceLog("%TalbezoDir%\\log\\AlertEventLog.log", TraceLog.TraceLog.Information, 500 * 1024, 2);
             }
             else
             {
@@ -64,7 +64,7 @@ namespace TALBEZO.AS.Common.Alert
                 }
                 else
                 {
-                    log = new TraceLog.TraceLog("%TalbezoDir%\\log\\AlertEventLog.log", 3, 500 * 1024, 2);
+                    log = new TraceLog.TraceLog("%TalbezoDir%\\log\\AlertEventLog.log", TraceLog.TraceLog.Information, 500 * 1024, 2);
                 }
             }
 

@@ -200,7 +200,7 @@ namespace CALTETIX.TELTELOR.AM.EventLogManagement
 			{
 				if (!Exist)
 				{
-					m_Action = 0;
+					m_Action = (uint)AMConstVar.Action.NONE;
 					Recorder.record(string.Format(ErrorMessage.GetErrorMessage(1012), EventType, Source, EventID));
 				}
 				else
