@@ -56,7 +56,7 @@ namespace TALBEZO.AS.Provider.Monitor
                         path = thresholdPath + DeviceType.ToString() + DeviceIndex.ToString(CultureInfo.InvariantCulture) + addStringForFatal + addPathForDefauld;
                         LogUtil.Logger.OutputLog(TraceLog.TraceLog.Debug, "get default.{0}", path);
                     }
-                    // Device limits live as DWORD values and every other type as QWORD; setters
+                    // CPU limits live as DWORD values and every other type as QWORD; setters
                     // must use the same kind or the next get fails its kind check.
                     if (DeviceType == DeviceType.CPU)
                     {
@@ -350,7 +350,7 @@ namespace TALBEZO.AS.Provider.Monitor
         }
 
         /// <summary>
-        /// Defaults: Device uses 100/97/95/92; other types use 95/90/85/80 for the default set and
+        /// Defaults: CPU uses 100/97/95/92; other types use 95/90/85/80 for the default set and
         /// -1 for the live set, so a missing live value is not written back.
         /// </summary>
         internal MonitorThreshold(DeviceType type, uint index, ThresholdDirection direction, bool _default)

@@ -40,7 +40,7 @@ namespace TALBEZO.AS.Provider.Monitor
 
             // 下位閾値などに対する固定値を取得する。 
             string path = thresholdRegPath + type.ToString() + index.ToString(CultureInfo.InvariantCulture) + addRegPathForMax;
-            // Max and min use the same DWORD/QWORD split as the thresholds; Device is bounded by 0
+            // Max and min use the same DWORD/QWORD split as the thresholds; CPU is bounded by 0
             // and 100 when nothing is stored.
             if (type == Provider.Monitor.DeviceType.CPU)
             {
@@ -51,7 +51,7 @@ namespace TALBEZO.AS.Provider.Monitor
             else
             {
                 long qword = 0;
-                // A missing Max is written back as long.MaxValue, so a non-Device type has
+                // A missing Max is written back as long.MaxValue, so a non-CPU type has
                 // effectively no upper bound until one is set.
                 RegistryAccess.GetQword(path, maxValueName, long.MaxValue, out qword);
                 max = qword;
